@@ -1,0 +1,41 @@
+using UnityEngine;
+using UnityEngine.UI;
+using Ogutucu;
+
+namespace Ogutucu
+{
+    // UI mesh köşelerine, mesh yüksekliği üzerinden dikey renk eğimi basar.
+    public class Gradyan : BaseMeshEffect
+    {
+        public Color ust = Color.white;
+        public Color alt = Color.gray;
+
+        /// <summary>
+        /// Vertical span runs from the lowest to the highest vertex, so the gradient covers the
+        /// whole mesh.
+        /// </summary>
+        public override void ModifyMesh(VertexHelper vh)
+        {
+            if (!IsActive() || vh.currentVertCount == 0) return;
+            UIVertex v = default;
+            float en = float.MaxValue, boy = float.MinValue;
+            for (int i = 0; i < vh.currentVertCount; i++)
+            {
+                vh.PopulateUIVertex(ref v, i);
+                en = Mathf.Min(en, v.position.y);
+                boy = Mathf.Max(boy, v.position.y);
+            }
+            // A flat mesh has zero height, and the 0.001 floor keeps the division finite.
+            float yay = Mathf.Max(0.001f, boy - en);
+            for (int i = 0; i < vh.currentVertCount; i++)
+            {
+                vh.PopulateUIVertex(ref v, i);
+                Color c = Color.Lerp(alt, ust, (v.position.y - en) / yay);
+                Color32 e = v.color;
+                // Multiplies rather than replaces, so the text's own colour and alpha still apply.
+                v.color = new Color32((byte)(e.r * c.r), (byte)(e.g * c.g), (byte)(e.b * c.b), (byte)(e.a * c.a));
+                vh.SetUIVertex(v, i);
+            }
+        }
+    }
+}
