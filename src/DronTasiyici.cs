@@ -233,7 +233,7 @@ namespace Ogutucu {
             // above the surface.
             float r=(1.05f+0.1f*Mathf.Sin(Time.time*6))*isinGuc;
             var qa=Quaternion.Euler(0,Time.time*90,0);
-            var s=qa*Vector3.right*r,f=qa*Vector3.forward*r;
+            Vector3 s=qa*Vector3.right*r,f=qa*Vector3.forward*r;
             var zeminY=yigin.Yuzey(alt)+0.08f;
             var m=new Vector3(alt.x,zeminY,alt.z);
             var hal=new Color(0.5f,1f,0.84f,0.8f*isinGuc*k);

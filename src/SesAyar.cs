@@ -26,7 +26,7 @@ namespace Ogutucu
             AudioListener.volume = Ana;
             kapali.Clear();
             foreach (var g in OyunAyar.SES_GRUP)
-                if (!OyunAyar.B(g.anahtar)) foreach (var k in g.klipler) kapali.Add(k);
+                if (!OyunAyar.B(g.anahtar)) foreach (var k in g.kaynak) kapali.Add(k);
             if (!bagli) { bagli = true; OyunAyar.Degisti += a => { if (a == null || a.StartsWith("ses")) Yukle(); }; }
             Degisti?.Invoke();
         }

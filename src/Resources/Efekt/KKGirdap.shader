@@ -1,0 +1,1 @@
+// Blank placeholder of the vortex shader (the engine stand-in draws nothing).
