@@ -1,4 +1,3 @@
-using System.Linq;
 using Xunit;
 
 namespace Ogutucu.Tests
@@ -6,13 +5,14 @@ namespace Ogutucu.Tests
     public class BaslangicTestleri
     {
         [Fact]
-        public void OyunBaslarVeEkranHudGosterir()
+        public void OyunBaslarVeEkranHudVeMenuyuGosterir()
         {
-            var o = Oyun.Oyna("bekle 0.5\nekran\ncik", null, "-kk_varsayilan");
-            Assert.DoesNotContain("Exception", o.Cikti);
-            Assert.DoesNotContain("Warning:", o.Cikti);
-            Assert.Contains("KK: aletler birinci kişi ele taşındı: 3", o.Cikti);
-            var ekran = o.Ekranlar.Single();
+            using var o = new Oyun(null, "-kk_varsayilan");
+            var ekran = o.Ekran("bekle 0.5");
+            string log = o.Bitir();
+            Assert.DoesNotContain("Exception", log);
+            Assert.DoesNotContain("Warning:", log);
+            Assert.Contains("KK: aletler birinci kişi ele taşındı: 3", log);
             Assert.Contains("Y I Ğ I N D A    K A L A N", ekran);
             Assert.Contains("1.000.000.000", ekran);
             Assert.Contains("0  /  5.000", ekran);
