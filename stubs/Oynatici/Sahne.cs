@@ -9,10 +9,12 @@ namespace Oynatici
 {
     static class Sahne
     {
-        // The hall floor spans x -14..34, z -14..14; the heap's pit is centred at YIGIN, the grinder
-        // stands where OyunBaslat puts it (x 23.4, z 2).
-        static readonly Vector3 YIGIN = new Vector3(6f, 0f, 0f);
-        const float YIGIN_YARI = 5f, YIGIN_TEPE = 3f;
+        // The hall floor spans x -22..34, z -30..14. The grinder stands where OyunBaslat puts it (x 23.4,
+        // z 2); the heap's pit spans x -17..13, z -24.8..-1, so that the automatic run (-kk_otodeneme), which
+        // digs from z -25.3 looking north, finds it too.
+        static readonly Vector3 YIGIN = new Vector3(-2f, 0f, -12.9f);
+        static readonly Vector2 YIGIN_YARI = new Vector2(15f, 11.9f);
+        const float YIGIN_TEPE = 3f, YIGIN_YAMAC = 3f;
 
         static Material malzeme;
 
@@ -25,18 +27,19 @@ namespace Oynatici
             kamera.transform.position = new Vector3(0f, 1.7f, -10f);
 
             var salon = new GameObject("Salon");
-            Parca("Zemin", salon.transform, Duzlem(48f, 28f), new Vector3(10f, 0f, 0f));
+            Parca("Zemin", salon.transform, Duzlem(56f, 44f), new Vector3(6f, 0f, -8f));
 
             var ogutucu = new GameObject("Ogutucu");
             ogutucu.transform.position = new Vector3(23.4f, 0f, 2f);
             Parca("Govde", ogutucu.transform, Kutu(new Vector3(3f, 3f, 2.5f)), new Vector3(0f, 1.5f, 0f));
 
             var dron = new GameObject("Dron");
-            dron.transform.position = YIGIN + new Vector3(0f, 7f, -3f);
+            dron.transform.position = YIGIN + new Vector3(0f, 7f, 0f);
             Parca("Dron_Govde", dron.transform, Kutu(new Vector3(0.8f, 0.25f, 0.8f)), new Vector3(0f, -0.2f, 0f));
 
             var yigin = new GameObject("Yigin");
             var yc = yigin.AddComponent<YiginCizici>();
+            yc.yuzeyDeste = 20000;   // about as many bundles a square metre as on a small pit
             var deste = Kutu(new Vector3(0.16f, 0.04f, 0.07f));
             var yaprak = Kutu(new Vector3(0.16f, 0.002f, 0.07f));
             foreach (var k in yc.katman)
@@ -45,7 +48,7 @@ namespace Oynatici
                     k.cesit[c].parca = new[] { c == 3 ? yaprak : deste };
                     k.cesit[c].malzeme = new[] { malzeme };
                 }
-            Parca("Yigin_Dolgu_K0", yigin.transform, Tumsek(YIGIN_YARI, YIGIN_TEPE), YIGIN);
+            Parca("Yigin_Dolgu_K0", yigin.transform, Tumsek(YIGIN_YARI, YIGIN_TEPE, YIGIN_YAMAC), YIGIN);
 
             Oyuncu();
         }
@@ -131,18 +134,19 @@ namespace Oynatici
             return Bitir(new Mesh { name = "Zemin" }, v, new List<int> { 0, 1, 2, 0, 2, 3 });
         }
 
-        // The full heap: a mound of radius r and height h over a square pit whose floor is the origin.
-        static Mesh Tumsek(float r, float h)
+        // The full heap: a flat-topped mound of height h over a pit of half-size r whose floor is the
+        // origin, rising from the pit's edge over a slope of width yamac.
+        static Mesh Tumsek(Vector2 r, float h, float yamac)
         {
-            const int N = 16;
+            const int N = 40;
             var v = new List<Vector3>();
             var tr = new List<int>();
             for (int j = 0; j <= N; j++)
                 for (int i = 0; i <= N; i++)
                 {
-                    float x = (i / (float)N * 2f - 1f) * r, z = (j / (float)N * 2f - 1f) * r;
-                    float d = Mathf.Clamp01(Mathf.Sqrt(x * x + z * z) / r);
-                    v.Add(new Vector3(x, h * (1f - d * d), z));
+                    float x = (i / (float)N * 2f - 1f) * r.x, z = (j / (float)N * 2f - 1f) * r.y;
+                    float kenar = Mathf.Min(r.x - Mathf.Abs(x), r.y - Mathf.Abs(z));
+                    v.Add(new Vector3(x, h * Mathf.Clamp01(kenar / yamac), z));
                 }
             for (int j = 0; j < N; j++)
                 for (int i = 0; i < N; i++)

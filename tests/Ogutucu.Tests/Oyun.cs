@@ -87,6 +87,9 @@ namespace Ogutucu.Tests
             throw new TimeoutException("ekran gelmedi:\n" + Cikti);
         }
 
+        /// <summary>Waits for the game to end by itself (Application.Quit); false when it is still running.</summary>
+        public bool KendiKapanir(TimeSpan sure) => p.WaitForExit(sure);
+
         /// <summary>Quits the game and waits for its end; gives the whole output.</summary>
         public string Bitir()
         {

@@ -40,19 +40,19 @@ namespace Ogutucu.Tests
             Assert.Equal((0L, OyunDurumu.CUKUR_DOLU), (p0.yuk, p0.kalan));
 
             // W walks to the heap; one grab of the hand is one bundle of 500.
-            var el = Pencere(o, "tut W 2\nbekle 2.1\nsol 0\nbekle 0.4");
+            var el = Pencere(o, "tut W 3.2\nbekle 3.3\nsol 0\nbekle 0.4");
             Assert.Equal((500L, OyunDurumu.CUKUR_DOLU - 500), (el.yuk, el.kalan));
             // Holding fills the bag (5.000); back to the grinder, E empties it and it is ground into scrap.
             var dolu = Pencere(o, "sol 2.5\nbekle 2.6");
             Assert.Equal((5000L, OyunDurumu.CUKUR_DOLU - 5000), (dolu.yuk, dolu.kalan));
-            var ogut = Pencere(o, "tut S 2\nbekle 2.2\nbas E\nbekle 3");
+            var ogut = Pencere(o, "tut S 3.2\nbekle 3.4\nbas E\nbekle 3");
             Assert.Equal(0L, ogut.yuk);
             Assert.InRange(ogut.ogutulen, 4900, 5000);              // still grinding the last bundles
             Assert.InRange(ogut.kirpinti, ogut.ogutulen - 2, ogut.ogutulen + 1);   // Verim 1 (10 % × 10)
 
             // Shovel and bucket bought with that scrap (250 + 3.000), chosen with 2 and 3.
             o.Yaz("bas Tab\nbekle 0.2\ntikla Al_kurek\ntikla Al_kova\nbekle 0.1\nbas Tab\nbekle 0.2");
-            var kurek = Pencere(o, "bas Digit2\ntut W 2\nbekle 2.1\nsol 0\nbekle 1.5");
+            var kurek = Pencere(o, "bas Digit2\ntut W 3.2\nbekle 3.3\nsol 0\nbekle 1.5");
             Assert.Contains("KÜREK", kurek.e);
             Assert.True(kurek.yuk > 0 && kurek.yuk % 600 == 0, "kürek " + kurek.yuk);
             Assert.Equal(OyunDurumu.CUKUR_DOLU - 5000 - kurek.yuk, kurek.kalan);
@@ -62,7 +62,7 @@ namespace Ogutucu.Tests
             Assert.Equal(kurek.kalan - (kova.yuk - kurek.yuk), kova.kalan);
 
             // The bucket's load ground: the layer the dig reached (the top of a full heap, 100'lük) fills.
-            var ikinci = Pencere(o, "tut S 2\nbekle 2.2\nbas E\nbekle 3");
+            var ikinci = Pencere(o, "tut S 3.2\nbekle 3.4\nbas E\nbekle 3");
             Assert.InRange(ikinci.ogutulen, 5000 + kova.yuk * 9 / 10, 5000 + kova.yuk);
             string[] katman = OyunDurumu.KatmanAd.Select(k => ikinci.e[ikinci.e.IndexOf(k) + 1]).ToArray();
             Assert.Equal(new[] { "%0,00", "%0,00", "%0,00", "%0,00" }, katman.Take(4));
@@ -70,7 +70,7 @@ namespace Ogutucu.Tests
 
             // The vacuum (25.000) takes 15.000 a bundle.
             o.Yaz("bas Tab\nbekle 0.2\ntikla Al_vakum\nbekle 0.1\nbas Tab\nbekle 0.2");
-            var vakum = Pencere(o, "bas Digit4\ntut W 2\nbekle 2.1\nsol 0.3\nbekle 1");
+            var vakum = Pencere(o, "bas Digit4\ntut W 3.2\nbekle 3.3\nsol 0.3\nbekle 1");
             Assert.Contains("VAKUM", vakum.e);
             Assert.True(vakum.yuk > 0 && vakum.yuk % 15000 == 0, "vakum " + vakum.yuk);
             Assert.Equal(ikinci.kalan - vakum.yuk, vakum.kalan);
