@@ -16,7 +16,6 @@ namespace Ogutucu
 
         public static void Ekle(Transform hedef, string ad, string avatar)
         {
-            if (!hedef) return;
             var go = new GameObject("IsimEtiketi", typeof(RectTransform));
             go.transform.SetParent(hedef, false);
             go.AddComponent<Canvas>().renderMode = RenderMode.WorldSpace;

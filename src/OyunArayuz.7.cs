@@ -455,7 +455,7 @@ namespace Ogutucu
 
         void SecimSatiri(AyarTanim t)
         {
-            var ac = SatirBaslat(t, 340, out var s);
+            SatirBaslat(t, 340, out var s);
             var d = Dugme(s, "Secim_" + t.anahtar, OyunAyar.Yazi(t), new Vector2(1, 0.5f), new Vector2(1, 0.5f), new Vector2(-22, 0), new Vector2(320, 60),
                 new Color(1, 1, 1, 0.08f), Color.white, 26, () => ListeAc(t), out Text y, 14);
             Cerceve((Image)d.targetGraphic, new Color(1, 1, 1, 0.16f), 14);
@@ -465,7 +465,7 @@ namespace Ogutucu
         /// <summary>Açık/kapalı anahtarı: yeşil hap + kayan topuz.</summary>
         void AnahtarSatiri(AyarTanim t)
         {
-            var ac = SatirBaslat(t, 172, out var s);
+            SatirBaslat(t, 172, out var s);
             var d = Dugme(s, "Anahtar_" + t.anahtar, "", new Vector2(1, 0.5f), new Vector2(1, 0.5f), new Vector2(-22, 0), new Vector2(150, 56),
                 Color.white, Color.white, 24, () => { OyunAyar.Ata(t.anahtar, OyunAyar.B(t.anahtar) ? 0 : 1); Ses.Cal("tik", 0.3f); }, out Text y, 28);
             var img = (Image)d.targetGraphic;

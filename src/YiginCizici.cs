@@ -359,26 +359,25 @@ namespace Ogutucu
         public float Yuzey(Vector3 p)
         {
             Izle();
-            if (!Hazir) return tabanY;
-            float fx = (p.x - x0) / hucre, fz = (p.z - z0) / hucre;
-            if (fx < -0.5f || fz < -0.5f || fx > nx - 0.5f || fz > nz - 0.5f) return tabanY;
-            int ix = Mathf.Clamp((int)fx, 0, nx - 2), iz = Mathf.Clamp((int)fz, 0, nz - 2);
-            float tx = Mathf.Clamp01(fx - ix), tz = Mathf.Clamp01(fz - iz);
-            int i = iz * nx + ix;
+            if (!Hazir || !Hucre(p, out int i, out float tx, out float tz)) return tabanY;
             return Mathf.Lerp(Mathf.Lerp(H[i], H[i + 1], tx), Mathf.Lerp(H[i + nx], H[i + nx + 1], tx), tz);
+        }
+
+        // p'nin ızgara hücresi: sol alt düğümü ve hücre içindeki payı; alanın dışında false
+        bool Hucre(Vector3 p, out int i, out float tx, out float tz)
+        {
+            float fx = (p.x - x0) / hucre, fz = (p.z - z0) / hucre;
+            int ix = Mathf.Clamp((int)fx, 0, nx - 2), iz = Mathf.Clamp((int)fz, 0, nz - 2);
+            i = iz * nx + ix; tx = Mathf.Clamp01(fx - ix); tz = Mathf.Clamp01(fz - iz);
+            return fx >= -0.5f && fz >= -0.5f && fx <= nx - 0.5f && fz <= nz - 0.5f;
         }
 
         /// <summary>Süren yükseliş bitince p'deki yüzey.</summary>
         public float HedefYuzey(Vector3 p)
         {
             float y = Yuzey(p);
-            if (!Hazir || hedef <= seviye) return y;
-            float fx = (p.x - x0) / hucre, fz = (p.z - z0) / hucre;
-            if (fx < -0.5f || fz < -0.5f || fx > nx - 0.5f || fz > nz - 0.5f) return y;
+            if (!Hazir || hedef <= seviye || !Hucre(p, out int i, out float tx, out float tz)) return y;
             Sekil(hedef, out float k, out float o);
-            int ix = Mathf.Clamp((int)fx, 0, nx - 2), iz = Mathf.Clamp((int)fz, 0, nz - 2);
-            float tx = Mathf.Clamp01(fx - ix), tz = Mathf.Clamp01(fz - iz);
-            int i = iz * nx + ix;
             float h = Mathf.Lerp(Mathf.Lerp(Dugum(i, k, o), Dugum(i + 1, k, o), tx),
                                  Mathf.Lerp(Dugum(i + nx, k, o), Dugum(i + nx + 1, k, o), tx), tz);
             return Mathf.Max(y, tabanY + h);

@@ -38,7 +38,6 @@ namespace ObneRex
             // Gift names match like HediyeEslem: case, spaces, '_' and '-' don't matter.
             if (o.Tur == "gift" && v is Dictionary<string, object> hediye && !string.IsNullOrEmpty(o.HediyeAd))
             {
-                if (hediye.TryGetValue(o.HediyeAd, out var tam)) return tam as string ?? "";
                 string ad = Sade(o.HediyeAd);
                 foreach (var kv in hediye) if (Sade(kv.Key) == ad) return kv.Value as string ?? "";
             }

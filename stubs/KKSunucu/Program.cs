@@ -15,13 +15,8 @@ using Microsoft.AspNetCore.Hosting;
 using Microsoft.AspNetCore.Http;
 using Microsoft.Extensions.Logging;
 
-int port = 8200; string surum = "1.0";
-for (int i = 0; i < args.Length; i++)
-{
-    if (args[i] == "--port" && i + 1 < args.Length) port = int.Parse(args[++i]);
-    else if (args[i] == "--surum" && i + 1 < args.Length) surum = args[++i];
-    else if (int.TryParse(args[i], out int p)) port = p;
-}
+int port = args.Length > 0 ? int.Parse(args[0]) : 8200;   // the port may be given as the first argument
+const string surum = "1.0";                                  // the newest version, as /indir/<oyun>/surum.json gives it
 string taban = "http://127.0.0.1:" + port;
 var json = new JsonSerializerOptions { Encoder = JavaScriptEncoder.UnsafeRelaxedJsonEscaping };
 string J(object o) => JsonSerializer.Serialize(o, json);
@@ -91,7 +86,7 @@ app.MapGet("/deneme", (string oyun) =>
 });
 app.MapGet("/durum", (string kod, string oyun) =>
     Results.Text(kodlar.ContainsKey((kod ?? "").Trim().ToUpperInvariant())
-        ? J(new { ok = true, demo = true, tum = false })
+        ? J(new { ok = true, demo = true })
         : J(new { ok = false, mesaj = "Oyun kodu geçersiz." }), "application/json; charset=utf-8"));
 app.MapGet("/indir/{oyun}/surum.json", (string oyun) =>
     Results.Text(J(new { ok = true, surum, adres = "/indir/" + oyun + "/" }), "application/json; charset=utf-8"));

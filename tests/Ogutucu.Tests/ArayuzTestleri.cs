@@ -9,10 +9,6 @@ namespace Ogutucu.Tests
     /// notices and the how-to table.</summary>
     public class ArayuzTestleri
     {
-        // The live server is never reached: a closed loopback port sends the game to its offline demo.
-        static readonly string[] Cevrimdisi = { "-kk_yerel", "-kk_yerelsunucu", "http://127.0.0.1:1" };
-        static string[] Arg(params string[] ek) => Cevrimdisi.Concat(ek).ToArray();
-
         // Gift actions off (so random demo gifts can't change the heap or the tool), then play starts.
         const string HediyeKapat = "bekle 0.3\ntikla Anahtar_hediyeAcik\n";
         const string Basla = "tikla YAYINA HAZIRIM\nbekle 0.2";
@@ -40,7 +36,7 @@ namespace Ogutucu.Tests
         [Fact]
         public void HudYiginWinYukVeIpucuGosterir_OgutucuyeBosaltinca()
         {
-            using var o = new Oyun(null, Arg("-kk_varsayilan"));
+            using var o = new Oyun(null, "-kk_varsayilan");
             var e = o.Ekran(HediyeKapat + Basla);
             Assert.Equal("1.000.000.000", Sonra(e, "Y I Ğ I N D A    K A L A N"));
             Assert.Equal("0/5", Sonra(e, "WIN"));
@@ -67,7 +63,7 @@ namespace Ogutucu.Tests
         public void Yukseltme_PencereVePanoKirpintiYetinceAlirYetmeyinceAlmaz()
         {
             // Ten times the scrap, so one small load pays for two upgrades.
-            using var o = new Oyun(null, Arg("-kk_varsayilan"));
+            using var o = new Oyun(null, "-kk_varsayilan");
             var e = o.Ekran(HediyeKapat + "tikla Sekme_oyun\nbekle 0.1\nyaz verimKat 1000\n" + Basla + "\nbas Tab\nbekle 0.2\ntikla Al_avuc\nbekle 0.1");
             // The window is open; no scrap: the card refuses and the level stays.
             Assert.Equal("0", Sonra(e, "KIRPINTI"));
@@ -95,7 +91,7 @@ namespace Ogutucu.Tests
         [Fact]
         public void AyarMenusu_AltiSekmeHerSatirTuruDegistirirEscYalnizOyundaKapatir()
         {
-            using var o = new Oyun(null, Arg("-kk_varsayilan"));
+            using var o = new Oyun(null, "-kk_varsayilan");
             var e = o.Ekran("bekle 0.3\nbas Escape\nbekle 0.2");
             // Before YAYINA HAZIRIM, Esc leaves the menu open.
             foreach (var s in new[] { "AYARLAR", "GENEL", "OYUN", "EYLEMLER", "HEDİYELER", "OYUNCU", "SES" }) Assert.Contains(s, e);
@@ -141,7 +137,7 @@ namespace Ogutucu.Tests
         [Fact]
         public void VarsayilanaDon_OnaydanSonraSekmeyiSifirlarVazgecBirakir()
         {
-            using var o = new Oyun(null, Arg("-kk_varsayilan"));
+            using var o = new Oyun(null, "-kk_varsayilan");
             var e = o.Ekran("bekle 0.3\ntikla Arti_whedef\ntikla Anahtar_hediyeAcik\ntikla Varsayilan\nbekle 0.1");
             Assert.Contains("EMİN MİSİNİZ?", e);
             Assert.Contains("GENEL sekmesindeki ayarlar varsayılan değerlere dönsün mü?", e);
@@ -160,7 +156,7 @@ namespace Ogutucu.Tests
         [Fact]
         public void HediyeSekmesi_SeciciIleKartVeElleBaglar()
         {
-            using var o = new Oyun(null, Arg("-kk_varsayilan"));
+            using var o = new Oyun(null, "-kk_varsayilan");
             var e = o.Ekran("bekle 0.3\ntikla Sekme_hediye\nbekle 0.1\ntikla Bagla_Bitir\nbekle 0.1\nyaz Ara gala\nbekle 0.1");
             Assert.Contains("→  Tur Biter", e);
             Assert.Equal("boşta", Sonra(e, "Galaxy"));
@@ -184,7 +180,7 @@ namespace Ogutucu.Tests
         {
             string veri = Oyun.YeniVeri();
             const string Hazir = "tikla YAYINA HAZIRIM\nbekle 0.3";
-            using (var o = new Oyun(veri, Arg()))
+            using (var o = new Oyun(veri))
             {
                 var e = o.Ekran("bekle 0.3\nyaz whedef 7\ntikla Secim_nasil\nbekle 0.1\ntikla S1\n" + Hazir);
                 Assert.Equal("0/7", Sonra(e, "WIN"));
@@ -192,14 +188,14 @@ namespace Ogutucu.Tests
                 Assert.Contains("NASIL OYNANIR", e);
                 Bitir(o);
             }
-            using (var o = new Oyun(veri, Arg()))
+            using (var o = new Oyun(veri))
             {
                 var e = o.Ekran("bekle 0.3");
                 Assert.Equal("7", Sonra(e, "WIN hedefi", 4));
                 Assert.Equal("Kısa", Sonra(e, "Nasıl oynanır tablosu", 2));
                 Bitir(o);
             }
-            using (var o = new Oyun(veri, Arg("-kk_varsayilan")))
+            using (var o = new Oyun(veri, "-kk_varsayilan"))
             {
                 var e = o.Ekran("bekle 0.3");
                 Assert.Equal("5", Sonra(e, "WIN hedefi", 4));
@@ -211,7 +207,7 @@ namespace Ogutucu.Tests
         [Fact]
         public void NasilOynanirTablosu_DugmeOyunBaslayincaAcar()
         {
-            using var o = new Oyun(null, Arg("-kk_varsayilan"));
+            using var o = new Oyun(null, "-kk_varsayilan");
             var e = o.Ekran("bekle 0.3\ntikla Nasıl oynanır tablosunu şimdi göster\nbekle 0.1");
             Assert.Contains("Önce YAYINA HAZIRIM'a basın: tablo yayına hazır olunca gösterilir.", e);
             Assert.DoesNotContain("NASIL OYNANIR", e);

@@ -195,9 +195,8 @@ namespace Ogutucu.Tests
         [Fact]
         public void YenileKalaniHemenOkumazYeniTurdaDoluYiginaYukselir()
         {
-            // The round's end: the pit is empty, HediyeEylem calls Yenile and only then YeniTur sets Kalan.
+            // A round ended with money left (Tur Biter): HediyeEylem calls Yenile and only then YeniTur sets Kalan.
             y.Kaz(ORTA, 0.75f, 0.24f, 26);
-            OyunDurumu.YigindanSil(OyunDurumu.Kalan);
             y.Yenile();
             Assert.Empty(y.SonAlinan);
             Assert.Equal(0, y.Toplam);

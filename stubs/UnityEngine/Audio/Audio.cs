@@ -8,12 +8,11 @@ namespace UnityEngine
         AudioClip() { }
 
         public int samples { get; private set; }
-        public int channels { get; private set; }
         public int frequency { get; private set; }
         public float length => frequency > 0 ? (float)samples / frequency : 0f;
 
         public static AudioClip Create(string name, int lengthSamples, int channels, int frequency, bool stream)
-            => new AudioClip { name = name, samples = lengthSamples, channels = channels, frequency = frequency };
+            => new AudioClip { name = name, samples = lengthSamples, frequency = frequency };
     }
 
     // Audio runs on the real clock, as Unity's does: a source stays playing for the clip's length over its pitch

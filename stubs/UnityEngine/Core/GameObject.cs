@@ -27,7 +27,6 @@ namespace UnityEngine
         }
 
         public Transform transform => donusum;
-        public GameObject gameObject => this;
         public int layer { get; set; }
         public string tag { get; set; } = "Untagged";
         public bool CompareTag(string tag) => this.tag == tag;
@@ -53,8 +52,7 @@ namespace UnityEngine
         public Component AddComponent(Type componentType)
         {
             foreach (RequireComponent g in componentType.GetCustomAttributes(typeof(RequireComponent), true))
-                foreach (var t in new[] { g.m_Type0, g.m_Type1, g.m_Type2 })
-                    if (t != null && Bilesen(t) is null) AddComponent(t);
+                if (Bilesen(g.m_Type0) is null) AddComponent(g.m_Type0);
             if (typeof(Transform).IsAssignableFrom(componentType)) return DonusumDegistir(componentType);
             var c = (Component)Activator.CreateInstance(componentType, true);
             c.go = this;
@@ -95,9 +93,8 @@ namespace UnityEngine
 
         public T GetComponentInChildren<T>(bool includeInactive = false)
         {
-            var l = new List<T>();
-            Topla(l, includeInactive, true);
-            return l.Count > 0 ? l[0] : default;
+            T[] l = GetComponentsInChildren<T>(includeInactive);
+            return l.Length > 0 ? l[0] : default;
         }
 
         public T[] GetComponentsInChildren<T>(bool includeInactive = false)

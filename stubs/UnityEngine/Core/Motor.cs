@@ -21,7 +21,6 @@ namespace UnityEngine
         /// <summary>Installs the main-thread SynchronizationContext on the calling thread and resets Time.</summary>
         public static void Baslat()
         {
-            baglam.anaIplik = Environment.CurrentManagedThreadId;
             SynchronizationContext.SetSynchronizationContext(baglam);
             Time.Sifirla();
             CikisIstendi = odakGitti = false;
@@ -52,15 +51,7 @@ namespace UnityEngine
         sealed class AnaBaglam : SynchronizationContext
         {
             readonly ConcurrentQueue<(SendOrPostCallback f, object s)> kuyruk = new ConcurrentQueue<(SendOrPostCallback, object)>();
-            internal int anaIplik;
             public override void Post(SendOrPostCallback d, object state) => kuyruk.Enqueue((d, state));
-            public override void Send(SendOrPostCallback d, object state)
-            {
-                if (Environment.CurrentManagedThreadId == anaIplik) { d(state); return; }
-                using var bitti = new ManualResetEventSlim();
-                kuyruk.Enqueue((s => { try { d(s); } finally { bitti.Set(); } }, state));
-                bitti.Wait();
-            }
             public override SynchronizationContext CreateCopy() => this;
             internal void Calistir()
             {
@@ -78,7 +69,6 @@ namespace UnityEngine
         public static float unscaledTime { get; private set; }
         public static float unscaledDeltaTime { get; private set; }
         public static int frameCount { get; private set; }
-        public static float timeScale { get; set; } = 1f;
         public static float realtimeSinceStartup => (float)saat.Elapsed.TotalSeconds;
 
         internal static void Sifirla() { time = deltaTime = unscaledTime = unscaledDeltaTime = 0f; frameCount = 0; saat.Restart(); }
@@ -86,7 +76,7 @@ namespace UnityEngine
         {
             frameCount++;
             unscaledDeltaTime = dt; unscaledTime += dt;
-            deltaTime = Math.Min(dt, 1f / 3f) * timeScale; // Unity's maximumDeltaTime
+            deltaTime = Math.Min(dt, 1f / 3f); // Unity's maximumDeltaTime
             time += deltaTime;
         }
     }

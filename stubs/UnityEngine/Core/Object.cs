@@ -7,8 +7,7 @@ using System.Reflection;
 
 namespace UnityEngine
 {
-    public enum FindObjectsSortMode { None = 0, InstanceID = 1 }
-    public enum FindObjectsInactive { Exclude = 0, Include = 1 }
+    public enum FindObjectsSortMode { None = 0 }
 
     public class Object
     {
@@ -42,18 +41,16 @@ namespace UnityEngine
         public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object
             => Kopya(original, (position, rotation));
 
-        public static T FindFirstObjectByType<T>() where T : Object => Bul<T>(false).FirstOrDefault();
-        public static T[] FindObjectsByType<T>(FindObjectsSortMode sortMode) where T : Object => Bul<T>(false).ToArray();
-        public static T[] FindObjectsByType<T>(FindObjectsInactive findObjectsInactive, FindObjectsSortMode sortMode) where T : Object
-            => Bul<T>(findObjectsInactive == FindObjectsInactive.Include).ToArray();
+        public static T FindFirstObjectByType<T>() where T : Object => Bul<T>().FirstOrDefault();
+        public static T[] FindObjectsByType<T>(FindObjectsSortMode sortMode) where T : Object => Bul<T>().ToArray();
 
-        static IEnumerable<T> Bul<T>(bool pasifDahil) where T : Object
+        static IEnumerable<T> Bul<T>() where T : Object
         {
-            foreach (var go in GameObject.sahne.ToArray())
+            foreach (var go in GameObject.sahne)
             {
-                if (go.yok || !pasifDahil && !go.activeInHierarchy) continue;
+                if (!go.activeInHierarchy) continue;
                 if (go is T g) yield return g;
-                foreach (var c in go.bilesenler.ToArray()) if (c is T t) yield return t;
+                foreach (var c in go.bilesenler) if (c is T t) yield return t;
             }
         }
 

@@ -4,7 +4,7 @@ using System.Collections.Generic;
 
 namespace UnityEngine
 {
-    public enum Space { World = 0, Self = 1 }
+    public enum Space { Self = 1 }
 
     public class Transform : Component, IEnumerable
     {
@@ -63,8 +63,8 @@ namespace UnityEngine
             get => ebeveyn is null ? yerelDonus : ebeveyn.rotation * yerelDonus;
             set => yerelDonus = ebeveyn is null ? value : Quaternion.Inverse(ebeveyn.rotation) * value;
         }
-        public Vector3 eulerAngles { get => rotation.eulerAngles; set => rotation = Quaternion.Euler(value); }
-        public Vector3 lossyScale => ebeveyn is null ? yerelOlcek : Carp(ebeveyn.lossyScale, yerelOlcek);
+        public Vector3 eulerAngles => rotation.eulerAngles;
+        public Vector3 lossyScale => ebeveyn is null ? yerelOlcek : Vector3.Scale(ebeveyn.lossyScale, yerelOlcek);
         public Vector3 forward => rotation * Vector3.forward;
         public Vector3 right => rotation * Vector3.right;
         public Vector3 up => rotation * Vector3.up;
@@ -81,15 +81,11 @@ namespace UnityEngine
 
         public void SetPositionAndRotation(Vector3 position, Quaternion rotation) { this.position = position; this.rotation = rotation; }
 
-        public void Rotate(Vector3 axis, float angle, Space relativeTo = Space.Self)
-        {
-            if (relativeTo == Space.Self) yerelDonus = yerelDonus * Quaternion.AngleAxis(angle, axis);
-            else rotation = Quaternion.AngleAxis(angle, axis) * rotation;
-        }
+        public void Rotate(Vector3 axis, float angle, Space relativeTo = Space.Self) => yerelDonus = yerelDonus * Quaternion.AngleAxis(angle, axis);
 
         public Vector3 TransformPoint(Vector3 position)
         {
-            Vector3 p = yerelDonus * Carp(position, yerelOlcek) + yerelKonum;
+            Vector3 p = yerelDonus * Vector3.Scale(position, yerelOlcek) + yerelKonum;
             return ebeveyn is null ? p : ebeveyn.TransformPoint(p);
         }
         public Vector3 InverseTransformPoint(Vector3 position)
@@ -99,7 +95,7 @@ namespace UnityEngine
         }
         public Vector3 TransformVector(Vector3 vector)
         {
-            Vector3 v = yerelDonus * Carp(vector, yerelOlcek);
+            Vector3 v = yerelDonus * Vector3.Scale(vector, yerelOlcek);
             return ebeveyn is null ? v : ebeveyn.TransformVector(v);
         }
         public Vector3 InverseTransformVector(Vector3 vector)
@@ -108,7 +104,6 @@ namespace UnityEngine
             return Bol(Quaternion.Inverse(yerelDonus) * v, yerelOlcek);
         }
 
-        static Vector3 Carp(Vector3 a, Vector3 b) => new Vector3(a.x * b.x, a.y * b.y, a.z * b.z);
         static Vector3 Bol(Vector3 a, Vector3 b) => new Vector3(b.x == 0 ? 0 : a.x / b.x, b.y == 0 ? 0 : a.y / b.y, b.z == 0 ? 0 : a.z / b.z);
     }
 }

@@ -34,18 +34,14 @@ namespace UnityEngine
         public static void Quit() => Motor.CikisIstendi = true;
     }
 
-    public enum FullScreenMode { ExclusiveFullScreen = 0, FullScreenWindow = 1, MaximizedWindow = 2, Windowed = 3 }
+    public enum FullScreenMode { Windowed = 3 }
 
     public static class Screen
     {
         public static int width { get; private set; } = 1080;
         public static int height { get; private set; } = 1920;
-        public static bool fullScreen { get; private set; }
-        public static void SetResolution(int width, int height, FullScreenMode fullscreenMode)
-        {
-            Screen.width = width; Screen.height = height;
-            fullScreen = fullscreenMode != FullScreenMode.Windowed;
-        }
+        public static bool fullScreen => false; // a window: Windowed is the only mode asked for
+        public static void SetResolution(int width, int height, FullScreenMode fullscreenMode) { Screen.width = width; Screen.height = height; }
     }
 
     /// <summary>A desktop display of 1920 × 1080.</summary>
@@ -56,7 +52,7 @@ namespace UnityEngine
         public int systemHeight => 1080;
     }
 
-    public enum CursorLockMode { None = 0, Locked = 1, Confined = 2 }
+    public enum CursorLockMode { None = 0, Locked = 1 }
 
     public static class Cursor
     {

@@ -22,7 +22,7 @@ namespace UnityEngine
     }
 
     // Loads a file by its kind: .json/.txt/.bytes TextAsset, .wav AudioClip, .shader Shader, .ttf/.otf/.font Font,
-    // .png/.jpg Texture2D, .mat Material, .prefab GameObject (an asset, outside the scene). One instance per file.
+    // .mat Material, .prefab GameObject (an asset, outside the scene). One instance per file.
     internal static class VarlikYukleyici
     {
         const string LIT = "Universal Render Pipeline/Lit";
@@ -35,7 +35,6 @@ namespace UnityEngine
             ".wav" => typeof(AudioClip),
             ".shader" => typeof(Shader),
             ".ttf" or ".otf" or ".font" => typeof(Font),
-            ".png" or ".jpg" or ".jpeg" => typeof(Texture2D),
             ".mat" => typeof(Material),
             ".prefab" => typeof(GameObject),
             _ => null,
@@ -95,7 +94,6 @@ namespace UnityEngine
                 else if (x.tur == typeof(AudioClip)) o = Ses(ad, x.dosya);
                 else if (x.tur == typeof(Shader)) o = Shader.Find(x.kok);
                 else if (x.tur == typeof(Font)) o = new Font(ad);
-                else if (x.tur == typeof(Texture2D)) { var (w, h) = ResimBoyu(File.ReadAllBytes(x.dosya)); o = new Texture2D(w, h) { name = ad }; }
                 else if (x.tur == typeof(Material)) o = new Material(Shader.Find(LIT)) { name = ad };
                 else o = Kalip(File.ReadAllLines(x.dosya));
             }
@@ -123,20 +121,6 @@ namespace UnityEngine
         }
 
         // PNG: IHDR width and height; JPEG: the first start-of-frame segment.
-        static (int, int) ResimBoyu(byte[] b)
-        {
-            int B(int i) => b[i] << 8 | b[i + 1];
-            if (b.Length >= 24 && b[0] == 0x89 && b[1] == 'P') return (B(16) << 16 | B(18), B(20) << 16 | B(22));
-            for (int i = 2; i + 9 < b.Length;)
-            {
-                if (b[i] != 0xFF || b[i + 1] == 0xFF) { i++; continue; }
-                int m = b[i + 1];
-                if (m >= 0xC0 && m <= 0xCF && m != 0xC4 && m != 0xC8 && m != 0xCC) return (B(i + 7), B(i + 5));
-                i += 2 + B(i + 2);
-            }
-            return (8, 8);
-        }
-
         // .prefab: "path [sx sy sz [px py pz]]" per line; the first line is the root. A size gives a box mesh and a material.
         static GameObject Kalip(string[] satirlar)
         {
@@ -175,11 +159,10 @@ namespace UnityEngine
             var v = new List<Vector3>();
             var t = new List<int>();
             Vector3 h = boy * 0.5f;
-            Vector3 C(Vector3 a) => new Vector3(a.x * h.x, a.y * h.y, a.z * h.z);
             void Yuz(Vector3 n, Vector3 u, Vector3 w) // cross(u, w) == n
             {
                 int i = v.Count;
-                Vector3 c = C(n), a = C(u), b = C(w);
+                Vector3 c = Vector3.Scale(n, h), a = Vector3.Scale(u, h), b = Vector3.Scale(w, h);
                 v.Add(c - a - b); v.Add(c - a + b); v.Add(c + a + b); v.Add(c + a - b);
                 t.AddRange(new[] { i, i + 2, i + 1, i, i + 3, i + 2 });
             }

@@ -29,7 +29,7 @@ namespace UnityEngine.InputSystem
         {
             get
             {
-                if (!tuslar.TryGetValue(key, out var k)) tuslar[key] = k = new KeyControl(key);
+                if (!tuslar.TryGetValue(key, out var k)) tuslar[key] = k = new KeyControl();
                 return k;
             }
         }
@@ -78,11 +78,10 @@ namespace UnityEngine.InputSystem.Controls
     public class ButtonControl
     {
         bool eski, yeni;
-        int kare = int.MinValue, basKare = -1, birakKare = -1;
+        int kare = int.MinValue, basKare = -1;
 
         public bool isPressed => Time.frameCount >= kare ? yeni : eski;
         public bool wasPressedThisFrame => basKare == Time.frameCount;
-        public bool wasReleasedThisFrame => birakKare == Time.frameCount;
 
         internal void Ayarla(bool basili)
         {
@@ -90,15 +89,11 @@ namespace UnityEngine.InputSystem.Controls
             if (kare != f) { eski = isPressed; kare = f; }
             if (basili == yeni) return;
             yeni = basili;
-            if (basili) basKare = f; else birakKare = f;
+            if (basili) basKare = f;
         }
     }
 
-    public class KeyControl : ButtonControl
-    {
-        internal KeyControl(Key key) { keyCode = key; }
-        public Key keyCode { get; }
-    }
+    public class KeyControl : ButtonControl { }
 
     /// <summary>A per-frame amount (movement, wheel): the sum given before a frame, read during that frame only.</summary>
     public class Vector2Control

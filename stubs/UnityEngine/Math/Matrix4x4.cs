@@ -54,11 +54,6 @@ namespace UnityEngine
                     m[r, c] = a[r, 0] * b[0, c] + a[r, 1] * b[1, c] + a[r, 2] * b[2, c] + a[r, 3] * b[3, c];
             return m;
         }
-        public static Vector4 operator *(Matrix4x4 a, Vector4 v) => new Vector4(
-            a.m00 * v.x + a.m01 * v.y + a.m02 * v.z + a.m03 * v.w,
-            a.m10 * v.x + a.m11 * v.y + a.m12 * v.z + a.m13 * v.w,
-            a.m20 * v.x + a.m21 * v.y + a.m22 * v.z + a.m23 * v.w,
-            a.m30 * v.x + a.m31 * v.y + a.m32 * v.z + a.m33 * v.w);
 
         // Gauss-Jordan elimination in double with partial pivoting; a singular matrix gives Matrix4x4.zero, as Unity.
         Matrix4x4 Ters(out double det)

@@ -20,12 +20,6 @@ namespace UnityEngine
             float m = MathF.Sqrt(Dot(q, q));
             return m < Mathf.Epsilon ? identity : new Quaternion(q.x / m, q.y / m, q.z / m, q.w / m);
         }
-        public Quaternion normalized => Normalize(this);
-        public static float Angle(Quaternion a, Quaternion b)
-        {
-            float d = MathF.Min(MathF.Abs(Dot(a, b)), 1f);
-            return d > 1f - kEpsilon ? 0f : MathF.Acos(d) * 2f * Mathf.Rad2Deg;
-        }
 
         public static Quaternion AngleAxis(float angle, Vector3 axis)
         {
@@ -65,7 +59,6 @@ namespace UnityEngine
                 }
                 return new Vector3(Derece(ex), Derece(ey), Derece(ez));
             }
-            set => this = Euler(value);
         }
         static float Derece(double r)
         {

@@ -14,7 +14,6 @@ namespace UnityEngine
         public float this[int i]
         {
             get => i switch { 0 => x, 1 => y, 2 => z, _ => throw new IndexOutOfRangeException("Invalid Vector3 index!") };
-            set { switch (i) { case 0: x = value; break; case 1: y = value; break; case 2: z = value; break; default: throw new IndexOutOfRangeException("Invalid Vector3 index!"); } }
         }
 
         public static Vector3 zero => new Vector3(0f, 0f, 0f);
@@ -77,10 +76,6 @@ namespace UnityEngine
                 axis = Cross(na, MathF.Abs(na.x) < 0.9f ? right : up);
             return Quaternion.AngleAxis(MathF.Acos(cos) * Mathf.Rad2Deg * t, axis) * na * len;
         }
-        public static Vector3 SmoothDamp(Vector3 current, Vector3 target, ref Vector3 velocity, float smoothTime, float maxSpeed) =>
-            SmoothDamp(current, target, ref velocity, smoothTime, maxSpeed, Time.deltaTime);
-        public static Vector3 SmoothDamp(Vector3 current, Vector3 target, ref Vector3 velocity, float smoothTime) =>
-            SmoothDamp(current, target, ref velocity, smoothTime, Mathf.Infinity, Time.deltaTime);
         // Critically damped spring (Game Programming Gems 4, 1.10), the length of the step clamped to maxSpeed*smoothTime.
         public static Vector3 SmoothDamp(Vector3 current, Vector3 target, ref Vector3 velocity, float smoothTime, float maxSpeed, float deltaTime)
         {

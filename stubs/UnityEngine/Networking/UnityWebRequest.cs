@@ -1,7 +1,6 @@
 // Stand-in for the Unity engine (UnityEngine.Networking): web requests done as real HTTP GETs on a background task.
 using System;
 using System.Net.Http;
-using System.Text;
 using System.Threading;
 using System.Threading.Tasks;
 
@@ -18,15 +17,11 @@ namespace UnityEngine.Networking
 
         public UnityWebRequest(string url, string method) { this.url = url; this.method = method; }
 
-        public static UnityWebRequest Get(string uri) => new UnityWebRequest(uri, "GET") { downloadHandler = new DownloadHandlerBuffer() };
-
         public string url { get; set; }
         public string method { get; set; }
         // Seconds; 0 waits for ever.
         public int timeout { get; set; }
         public DownloadHandler downloadHandler { get; set; }
-        public long responseCode { get; private set; }
-        public string error { get; private set; }
         public Result result { get; private set; } = Result.InProgress;
         public bool isDone => bitti;
 
@@ -45,17 +40,13 @@ namespace UnityEngine.Networking
             {
                 using var cevap = await istemci.SendAsync(new HttpRequestMessage(new HttpMethod(method), url), iptal.Token);
                 byte[] veri = await cevap.Content.ReadAsByteArrayAsync(iptal.Token);
-                responseCode = (long)cevap.StatusCode;
-                if (responseCode >= 400) { Hata(Result.ProtocolError, $"HTTP/1.1 {responseCode} {cevap.ReasonPhrase}"); downloadHandler?.Al(veri); }
-                else if (downloadHandler != null && !downloadHandler.Al(veri)) Hata(Result.DataProcessingError, downloadHandler.hata);
-                else result = Result.Success;
+                if ((int)cevap.StatusCode >= 400) result = Result.ProtocolError;
+                else result = downloadHandler != null && !downloadHandler.Al(veri) ? Result.DataProcessingError : Result.Success;
             }
-            catch (OperationCanceledException) { Hata(Result.ConnectionError, iptal.IsCancellationRequested && timeout > 0 ? "Request timeout" : "Request aborted"); }
-            catch (Exception) { Hata(Result.ConnectionError, "Cannot connect to destination host"); }
+            // A timeout, an abort or no connection.
+            catch (Exception) { result = Result.ConnectionError; }
             bitti = true;
         }
-
-        void Hata(Result r, string e) { result = r; error = e; }
 
         public void Abort() { if (!bitti) iptal.Cancel(); }
         public void Dispose() => Abort();
@@ -68,36 +59,26 @@ namespace UnityEngine.Networking
         public override bool isDone => webRequest.isDone;
     }
 
-    public class DownloadHandler
+    public abstract class DownloadHandler
     {
-        internal string hata;
-        public byte[] data { get; private set; }
-        public string text => data == null ? null : Encoding.UTF8.GetString(data);
-
-        // Keeps the body; false (with an error) when it cannot be processed.
-        internal virtual bool Al(byte[] veri) { data = veri; return true; }
+        // Takes the body; false when it cannot be processed.
+        internal abstract bool Al(byte[] veri);
     }
-
-    public class DownloadHandlerBuffer : DownloadHandler { }
 
     public class DownloadHandlerTexture : DownloadHandler
     {
         Texture2D doku;
+        int en, boy;
 
-        internal override bool Al(byte[] veri)
-        {
-            base.Al(veri);
-            if (Texture2D.Boyut(veri, out _, out _)) return true;
-            hata = "Failed to decode image: the data is neither PNG nor JPEG";
-            return false;
-        }
+        // Only the size is read, from the PNG or JPEG header; anything else cannot be decoded.
+        internal override bool Al(byte[] veri) => Texture2D.Boyut(veri, out en, out boy);
 
-        // A texture sized from the image header (made on first access, on the caller's thread).
+        // A texture of the image's size (made on first access, on the caller's thread).
         public Texture2D texture
         {
             get
             {
-                if (!doku && Texture2D.Boyut(data, out int w, out int h)) doku = new Texture2D(w, h);
+                if (!doku && en > 0 && boy > 0) doku = new Texture2D(en, boy);
                 return doku;
             }
         }

@@ -15,7 +15,6 @@ namespace UnityEngine
         public float slopeLimit { get; set; } = 45f;
         public float skinWidth { get; set; } = 0.08f;
         public bool isGrounded { get; private set; }
-        public CollisionFlags collisionFlags { get; private set; }
 
         // The capsule in world space: the bottom point, radius and height (scaled as Unity does, never rotated).
         void Capsul(out Vector3 alt, out float r, out float h)
@@ -52,7 +51,7 @@ namespace UnityEngine
             }
             if (enIyi > max) return false;
             Vector3 p = o + d * enIyi;
-            hit = new RaycastHit { point = p, normal = (p - NoktaDogru(p, a, b)).normalized, distance = enIyi, triangleIndex = -1 };
+            hit = new RaycastHit { point = p, normal = (p - NoktaDogru(p, a, b)).normalized, distance = enIyi };
             return true;
         }
 
@@ -77,7 +76,7 @@ namespace UnityEngine
         public CollisionFlags Move(Vector3 motion)
         {
             if (!Etkin) return CollisionFlags.None;
-            var cs = Physics.Kolliderler(Physics.AllLayers, QueryTriggerInteraction.Ignore);
+            var cs = Physics.Kolliderler(Physics.AllLayers);
             cs.RemoveAll(c => c == this || c.transform.IsChildOf(transform));
             Capsul(out Vector3 alt, out float r, out float h);
             Vector3 bas = transform.position, ofset = alt - bas, p = alt;
@@ -126,7 +125,6 @@ namespace UnityEngine
                 else p.y += dy;
             }
             transform.position = p - ofset;
-            collisionFlags = bayrak;
             isGrounded = (bayrak & CollisionFlags.Below) != 0;
             return bayrak;
         }

@@ -10,18 +10,16 @@ namespace UnityEngine
         public const int AllLayers = ~0;
 
         public static Vector3 gravity { get; set; } = new Vector3(0f, -9.81f, 0f);
-        public static bool queriesHitTriggers { get; set; } = true;
 
         // Colliders read their transforms on every query, so there is nothing to push.
         public static void SyncTransforms() { }
 
-        // Active, enabled colliders on a layer in the mask; triggers as the query asks.
-        internal static List<Collider> Kolliderler(int layerMask, QueryTriggerInteraction q)
+        // Active, enabled colliders on a layer in the mask (the stand-in has no triggers to filter).
+        internal static List<Collider> Kolliderler(int layerMask)
         {
-            bool tetik = q == QueryTriggerInteraction.Collide || (q == QueryTriggerInteraction.UseGlobal && queriesHitTriggers);
             var l = new List<Collider>();
             foreach (var c in Object.FindObjectsByType<Collider>(FindObjectsSortMode.None))
-                if (c.Etkin && (layerMask & (1 << c.gameObject.layer)) != 0 && (tetik || !c.isTrigger)) l.Add(c);
+                if (c.Etkin && (layerMask & (1 << c.gameObject.layer)) != 0) l.Add(c);
             return l;
         }
 
@@ -38,34 +36,23 @@ namespace UnityEngine
         }
 
         public static bool Raycast(Vector3 origin, Vector3 direction, float maxDistance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)
-            => EnYakin(Kolliderler(layerMask, queryTriggerInteraction), origin, direction, maxDistance, out _);
+            => EnYakin(Kolliderler(layerMask), origin, direction, maxDistance, out _);
 
         public static bool Raycast(Vector3 origin, Vector3 direction, out RaycastHit hitInfo, float maxDistance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)
-            => EnYakin(Kolliderler(layerMask, queryTriggerInteraction), origin, direction, maxDistance, out hitInfo);
-
-        public static bool Raycast(Ray ray, float maxDistance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)
-            => Raycast(ray.origin, ray.direction, maxDistance, layerMask, queryTriggerInteraction);
-
-        public static bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)
-            => Raycast(ray.origin, ray.direction, out hitInfo, maxDistance, layerMask, queryTriggerInteraction);
+            => EnYakin(Kolliderler(layerMask), origin, direction, maxDistance, out hitInfo);
 
         // Every collider the ray hits, one hit each, in no particular order (as Unity).
         public static RaycastHit[] RaycastAll(Vector3 origin, Vector3 direction, float maxDistance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)
         {
             var l = new List<RaycastHit>();
-            Vector3 d = direction.normalized;
-            if (d == Vector3.zero || !(maxDistance > 0f)) return l.ToArray();
-            foreach (var c in Kolliderler(layerMask, queryTriggerInteraction))
-                if (c.Kesis(origin, d, maxDistance, out var h)) { h.collider = c; l.Add(h); }
+            foreach (var c in Kolliderler(layerMask))
+                if (c.Raycast(new Ray(origin, direction), out var h, maxDistance)) l.Add(h);
             return l.ToArray();
         }
 
-        public static RaycastHit[] RaycastAll(Ray ray, float maxDistance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)
-            => RaycastAll(ray.origin, ray.direction, maxDistance, layerMask, queryTriggerInteraction);
-
         public static bool CheckCapsule(Vector3 start, Vector3 end, float radius, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)
         {
-            foreach (var c in Kolliderler(layerMask, queryTriggerInteraction))
+            foreach (var c in Kolliderler(layerMask))
                 if (c.Capsul(start, end, radius)) return true;
             return false;
         }

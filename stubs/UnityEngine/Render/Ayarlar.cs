@@ -50,7 +50,6 @@ namespace UnityEngine.Rendering
     public static class GraphicsSettings
     {
         static readonly Universal.UniversalRenderPipelineAsset urp = new Universal.UniversalRenderPipelineAsset { name = "URP" };
-        public static RenderPipelineAsset defaultRenderPipeline => urp;
         public static RenderPipelineAsset currentRenderPipeline => urp;
     }
 }

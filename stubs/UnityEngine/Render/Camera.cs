@@ -3,8 +3,6 @@ namespace UnityEngine
 {
     public class Camera : Behaviour
     {
-        float? oran;
-
         // The first enabled camera on an active object tagged "MainCamera".
         public static Camera main
         {
@@ -18,12 +16,10 @@ namespace UnityEngine
 
         public float fieldOfView { get; set; } = 60f;
         public float nearClipPlane { get; set; } = 0.3f;
-        public float farClipPlane { get; set; } = 1000f;
         public bool usePhysicalProperties { get; set; }
         public Vector2 lensShift { get; set; }
-        // The screen's width over height unless set; ResetAspect goes back to that.
-        public float aspect { get => oran ?? (Screen.height > 0 ? (float)Screen.width / Screen.height : 1f); set => oran = value; }
-        public void ResetAspect() => oran = null;
+        // The screen's width over height.
+        public float aspect => Screen.height > 0 ? (float)Screen.width / Screen.height : 1f;
     }
 
     public enum LightType { Spot, Directional, Point, Rectangle, Disc }
@@ -46,10 +42,8 @@ namespace UnityEngine
         public bool applyRootMotion { get; set; }
         public AnimatorCullingMode cullingMode { get; set; }
         public float speed { get; set; } = 1f;
-        internal string durum;
 
-        public void CrossFadeInFixedTime(string stateName, float fixedTransitionDuration, int layer = -1, float fixedTimeOffset = 0f, float normalizedTransitionTime = 0f)
-            => durum = stateName;
+        public void CrossFadeInFixedTime(string stateName, float fixedTransitionDuration, int layer = -1, float fixedTimeOffset = 0f, float normalizedTransitionTime = 0f) { }
     }
 
     // The legacy animation component: only looked up by type.

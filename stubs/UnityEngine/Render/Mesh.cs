@@ -2,11 +2,6 @@
 using System;
 using System.Collections.Generic;
 
-namespace UnityEngine.Rendering
-{
-    public enum IndexFormat { UInt16, UInt32 }
-}
-
 namespace UnityEngine
 {
     public struct BoneWeight
@@ -25,7 +20,6 @@ namespace UnityEngine
     {
         internal Vector3[] kV = new Vector3[0];
         Vector3[] kN = new Vector3[0];
-        Vector4[] kT = new Vector4[0];
         Vector2[] kUV = new Vector2[0];
         Color[] kC = new Color[0];
         BoneWeight[] kBW = new BoneWeight[0];
@@ -34,12 +28,9 @@ namespace UnityEngine
         int surum;
         Izgara izgara;
 
-        public Mesh() { }
-
-        public bool isReadable { get; private set; } = true;
+        // Every stand-in mesh stays readable.
+        public bool isReadable => true;
         public Bounds bounds { get; set; }
-        public Rendering.IndexFormat indexFormat { get; set; }
-        public int vertexCount => kV.Length;
 
         static T[] Kopya<T>(IList<T> l, int bas = 0, int boy = -1)
         {
@@ -52,7 +43,6 @@ namespace UnityEngine
 
         public Vector3[] vertices { get => Kopya(kV); set { kV = Kopya(value); Degisti(); } }
         public Vector3[] normals { get => Kopya(kN); set => kN = Kopya(value); }
-        public Vector4[] tangents { get => Kopya(kT); set => kT = Kopya(value); }
         public Vector2[] uv { get => Kopya(kUV); set => kUV = Kopya(value); }
         public Color[] colors { get => Kopya(kC); set => kC = Kopya(value); }
         public BoneWeight[] boneWeights { get => Kopya(kBW); set => kBW = Kopya(value); }
@@ -90,21 +80,13 @@ namespace UnityEngine
 
         public void Clear(bool keepVertexLayout = true)
         {
-            kV = new Vector3[0]; kN = new Vector3[0]; kT = new Vector4[0]; kUV = new Vector2[0]; kC = new Color[0]; kBW = new BoneWeight[0];
+            kV = new Vector3[0]; kN = new Vector3[0]; kUV = new Vector2[0]; kC = new Color[0]; kBW = new BoneWeight[0];
             alt.Clear(); alt.Add(new int[0]);
             bounds = default;
             Degisti();
         }
 
-        // MeshFilter.mesh's instance; arrays are only ever replaced, never written in place, so they can be shared.
-        internal Mesh Kopya() => new Mesh
-        {
-            name = name + " Instance", kV = kV, kN = kN, kT = kT, kUV = kUV, kC = kC, kBW = kBW, kBP = kBP,
-            alt = new List<int[]>(alt), bounds = bounds, indexFormat = indexFormat, isReadable = isReadable
-        };
-
         public void MarkDynamic() { }
-        public void UploadMeshData(bool markNoLongerReadable) { if (markNoLongerReadable) isReadable = false; }
 
         public void RecalculateBounds()
         {
@@ -128,33 +110,8 @@ namespace UnityEngine
             kN = n;
         }
 
-        // Tangents along the UV's u direction, made orthogonal to the normals; w gives the bitangent's side.
-        public void RecalculateTangents()
-        {
-            int c = kV.Length;
-            var tu = new Vector3[c]; var tv = new Vector3[c];
-            if (kUV.Length == c)
-                foreach (var t in alt)
-                    for (int i = 0; i + 2 < t.Length; i += 3)
-                    {
-                        int a = t[i], b = t[i + 1], d = t[i + 2];
-                        Vector3 e1 = kV[b] - kV[a], e2 = kV[d] - kV[a];
-                        Vector2 u1 = kUV[b] - kUV[a], u2 = kUV[d] - kUV[a];
-                        float r = u1.x * u2.y - u2.x * u1.y;
-                        if (Mathf.Abs(r) < 1e-12f) continue;
-                        r = 1f / r;
-                        Vector3 s = (e1 * u2.y - e2 * u1.y) * r, q = (e2 * u1.x - e1 * u2.x) * r;
-                        foreach (int k in new[] { a, b, d }) { tu[k] += s; tv[k] += q; }
-                    }
-            kT = new Vector4[c];
-            for (int i = 0; i < c; i++)
-            {
-                Vector3 n = i < kN.Length ? kN[i] : Vector3.up, t = tu[i] - n * Vector3.Dot(n, tu[i]);
-                if (t.sqrMagnitude < 1e-12f) t = Vector3.Cross(n, Mathf.Abs(n.y) < 0.99f ? Vector3.up : Vector3.right);
-                t = t.normalized;
-                kT[i] = new Vector4(t.x, t.y, t.z, Vector3.Dot(Vector3.Cross(n, t), tv[i]) < 0f ? -1f : 1f);
-            }
-        }
+        // Nothing reads tangents back and nothing is drawn, so none are kept.
+        public void RecalculateTangents() { }
 
         // The collision view of the mesh, rebuilt after its vertices or triangles change: all triangles, their local
         // bounds and a grid over local x/z holding the triangles that cross each cell.

@@ -11,48 +11,20 @@ namespace UnityEngine
 {
     public sealed class MeshFilter : Component
     {
-        Mesh paylasilan;
-        bool ornek;
-
-        public Mesh sharedMesh { get => paylasilan; set { paylasilan = value; ornek = false; } }
-
-        // The first access gives this filter its own copy of the shared mesh, as Unity does.
-        public Mesh mesh
-        {
-            get
-            {
-                if (!ornek && paylasilan) { paylasilan = paylasilan.Kopya(); }
-                ornek = true;
-                return paylasilan;
-            }
-            set => sharedMesh = value;
-        }
+        public Mesh sharedMesh { get; set; }
     }
 
     public class Renderer : Component
     {
         Material[] malz = new Material[0];
         Dictionary<int, object> blok;
-        bool ornek;
 
         public bool enabled { get; set; } = true;
         public ShadowCastingMode shadowCastingMode { get; set; } = ShadowCastingMode.On;
         public bool receiveShadows { get; set; } = true;
 
         public Material sharedMaterial { get => malz.Length > 0 ? malz[0] : null; set => sharedMaterials = new[] { value }; }
-        public Material[] sharedMaterials { get => (Material[])malz.Clone(); set { malz = value == null ? new Material[0] : (Material[])value.Clone(); ornek = false; } }
-
-        // .material(s) give this renderer its own copies on first access, as Unity does.
-        public Material[] materials
-        {
-            get
-            {
-                if (!ornek) { for (int i = 0; i < malz.Length; i++) if (malz[i]) malz[i] = new Material(malz[i]) { name = malz[i].name + " (Instance)" }; ornek = true; }
-                return (Material[])malz.Clone();
-            }
-            set => sharedMaterials = value;
-        }
-        public Material material { get { var m = materials; return m.Length > 0 ? m[0] : null; } set => sharedMaterial = value; }
+        public Material[] sharedMaterials { get => (Material[])malz.Clone(); set => malz = value == null ? new Material[0] : (Material[])value.Clone(); }
 
         // The world box of the mesh's bounds through the transform.
         public Bounds bounds

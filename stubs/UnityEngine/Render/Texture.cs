@@ -1,4 +1,4 @@
-// Stand-in for the Unity engine (UnityEngine): textures that keep their pixels, sprites, and PNG/JPEG size reading and blank PNG writing.
+// Stand-in for the Unity engine (UnityEngine): textures (sized, with no pixels kept), sprites, and PNG/JPEG size reading and blank PNG writing.
 using System;
 using System.IO;
 using System.IO.Compression;
@@ -21,26 +21,15 @@ namespace UnityEngine
 
     public class Texture2D : Texture
     {
-        Color32[] piksel;
-
         public Texture2D(int width, int height) : this(width, height, TextureFormat.RGBA32, true) { }
-        public Texture2D(int width, int height, TextureFormat textureFormat, bool mipChain)
-        {
-            this.width = width; this.height = height; format = textureFormat;
-            piksel = new Color32[Math.Max(0, width * height)];
-            name = "";
-        }
+        public Texture2D(int width, int height, TextureFormat textureFormat, bool mipChain) { this.width = width; this.height = height; name = ""; }
 
-        public TextureFormat format { get; }
-        public bool isReadable { get; private set; } = true;
-
-        public Color32[] GetPixels32(int miplevel = 0) => (Color32[])piksel.Clone();
+        // Nothing draws or reads pixels back, so they are only checked against the size.
         public void SetPixels32(Color32[] colors, int miplevel = 0)
         {
-            if (colors == null || colors.Length != piksel.Length) throw new ArgumentException("Texture2D.SetPixels32: array size does not match the texture");
-            if (miplevel == 0) piksel = (Color32[])colors.Clone();
+            if (colors == null || colors.Length != Math.Max(0, width * height)) throw new ArgumentException("Texture2D.SetPixels32: array size does not match the texture");
         }
-        public void Apply(bool updateMipmaps = true, bool makeNoLongerReadable = false) { if (makeNoLongerReadable) isReadable = false; }
+        public void Apply(bool updateMipmaps = true, bool makeNoLongerReadable = false) { }
 
         // The size written in a PNG (IHDR) or JPEG (SOFn) header; false for anything else.
         internal static bool Boyut(byte[] b, out int w, out int h)
@@ -110,25 +99,13 @@ namespace UnityEngine
         }
     }
 
+    // Only handed to Images, which draw nothing: a sprite keeps just its texture's name.
     public sealed class Sprite : Object
     {
         Sprite() { }
 
-        public Texture2D texture { get; private set; }
-        public Rect rect { get; private set; }
-        // In pixels from the rect's corner, as Unity's.
-        public Vector2 pivot { get; private set; }
-        public float pixelsPerUnit { get; private set; }
-        public Vector4 border { get; private set; }
-        public Bounds bounds => new Bounds(new Vector3((rect.width * 0.5f - pivot.x) / pixelsPerUnit, (rect.height * 0.5f - pivot.y) / pixelsPerUnit, 0f),
-                                           new Vector3(rect.width / pixelsPerUnit, rect.height / pixelsPerUnit, 0f));
-
         public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot, float pixelsPerUnit = 100f, uint extrude = 0,
                                     SpriteMeshType meshType = SpriteMeshType.Tight, Vector4 border = default)
-            => new Sprite
-            {
-                texture = texture, rect = rect, pivot = new Vector2(pivot.x * rect.width, pivot.y * rect.height),
-                pixelsPerUnit = pixelsPerUnit, border = border, name = texture ? texture.name : ""
-            };
+            => new Sprite { name = texture ? texture.name : "" };
     }
 }

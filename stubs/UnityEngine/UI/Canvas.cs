@@ -10,20 +10,17 @@ namespace UnityEngine
     [RequireComponent(typeof(RectTransform))]
     public sealed class Canvas : Behaviour
     {
-        float olcek = 1f;
         public RenderMode renderMode { get; set; }
         public int sortingOrder { get; set; }
-        public bool overrideSorting { get; set; }
 
-        /// <summary>Given by an enabled CanvasScaler on a screen-space canvas, as the scaler drives it.</summary>
+        /// <summary>Given by an enabled CanvasScaler on a screen-space canvas, as the scaler drives it; 1 otherwise.</summary>
         public float scaleFactor
         {
             get
             {
                 var s = renderMode == RenderMode.WorldSpace ? null : GetComponent<CanvasScaler>();
-                return s && s.enabled ? s.Olcek() : olcek;
+                return s && s.enabled ? s.Olcek() : 1f;
             }
-            set => olcek = value;
         }
 
         public bool isRootCanvas => !(transform.parent && transform.parent.GetComponentInParent<Canvas>());
@@ -56,12 +53,11 @@ namespace UnityEngine.UI
         public Vector2 referenceResolution { get; set; } = new Vector2(800f, 600f);
         public ScreenMatchMode screenMatchMode { get; set; }
         public float matchWidthOrHeight { get; set; }
-        public float scaleFactor { get; set; } = 1f;
 
-        /// <summary>The canvas scale for the current Screen size.</summary>
+        /// <summary>The canvas scale for the current Screen size (1 in the other modes, at their default settings).</summary>
         internal float Olcek()
         {
-            if (uiScaleMode != ScaleMode.ScaleWithScreenSize) return scaleFactor;
+            if (uiScaleMode != ScaleMode.ScaleWithScreenSize) return 1f;
             float w = Mathf.Max(1, Screen.width) / referenceResolution.x, h = Mathf.Max(1, Screen.height) / referenceResolution.y;
             switch (screenMatchMode)
             {

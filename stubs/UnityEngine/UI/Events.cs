@@ -10,21 +10,18 @@ namespace UnityEngine.Events
     public abstract class UnityEventBase
     {
         internal readonly List<Delegate> dinleyici = new List<Delegate>();
-        public void RemoveAllListeners() => dinleyici.Clear();
     }
 
-    /// <summary>Listeners run in the order added; a listener added or removed during Invoke counts from the next Invoke.</summary>
+    /// <summary>Listeners run in the order added; a listener added during Invoke counts from the next Invoke.</summary>
     public class UnityEvent : UnityEventBase
     {
         public void AddListener(UnityAction call) => dinleyici.Add(call);
-        public void RemoveListener(UnityAction call) => dinleyici.Remove(call);
         public void Invoke() { foreach (var d in dinleyici.ToArray()) ((UnityAction)d)(); }
     }
 
     public class UnityEvent<T0> : UnityEventBase
     {
         public void AddListener(UnityAction<T0> call) => dinleyici.Add(call);
-        public void RemoveListener(UnityAction<T0> call) => dinleyici.Remove(call);
         public void Invoke(T0 arg0) { foreach (var d in dinleyici.ToArray()) ((UnityAction<T0>)d)(arg0); }
     }
 }

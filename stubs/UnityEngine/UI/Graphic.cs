@@ -12,14 +12,10 @@ namespace UnityEngine.UI
         /// <summary>The nearest Canvas above (or on) this object.</summary>
         public Canvas canvas => GetComponentInParent<Canvas>();
 
-        public virtual void SetAllDirty() => SetVerticesDirty();
         public virtual void SetVerticesDirty() { }
     }
 
-    public abstract class MaskableGraphic : Graphic
-    {
-        public bool maskable { get; set; } = true;
-    }
+    public abstract class MaskableGraphic : Graphic { }
 
     public class Image : MaskableGraphic
     {
@@ -30,7 +26,6 @@ namespace UnityEngine.UI
         float dolu = 1f, ppum = 1f;
         public Sprite sprite { get; set; }
         public Type type { get; set; }
-        public bool preserveAspect { get; set; }
         public FillMethod fillMethod { get; set; } = FillMethod.Radial360;
         public float fillAmount { get => dolu; set => dolu = Mathf.Clamp01(value); }
         public bool fillClockwise { get; set; } = true;
@@ -41,7 +36,6 @@ namespace UnityEngine.UI
     public class RawImage : MaskableGraphic
     {
         public Texture texture { get; set; }
-        public Rect uvRect { get; set; } = new Rect(0f, 0f, 1f, 1f);
     }
 
     [RequireComponent(typeof(RectTransform))]

@@ -8,16 +8,7 @@ namespace UnityEngine
     public struct UIVertex
     {
         public Vector3 position;
-        public Vector3 normal;
-        public Vector4 tangent;
         public Color32 color;
-        public Vector4 uv0, uv1;
-
-        public static UIVertex simpleVert = new UIVertex
-        {
-            position = Vector3.zero, normal = Vector3.back, tangent = new Vector4(1f, 0f, 0f, -1f),
-            color = new Color32(255, 255, 255, 255), uv0 = Vector4.zero, uv1 = Vector4.zero
-        };
     }
 }
 
@@ -30,21 +21,10 @@ namespace UnityEngine.UI
         readonly List<int> ucgenler = new List<int>();
 
         public int currentVertCount => koseler.Count;
-        public int currentIndexCount => ucgenler.Count;
 
         public void Clear() { koseler.Clear(); ucgenler.Clear(); }
         public void PopulateUIVertex(ref UIVertex vertex, int i) => vertex = koseler[i];
         public void SetUIVertex(UIVertex vertex, int i) => koseler[i] = vertex;
-        public void AddVert(UIVertex v) => koseler.Add(v);
-
-        public void AddVert(Vector3 position, Color32 color, Vector4 uv0)
-        {
-            var v = UIVertex.simpleVert;
-            v.position = position; v.color = color; v.uv0 = uv0;
-            koseler.Add(v);
-        }
-
-        public void AddTriangle(int idx0, int idx1, int idx2) { ucgenler.Add(idx0); ucgenler.Add(idx1); ucgenler.Add(idx2); }
 
         /// <summary>The mesh as a triangle list, three vertices per triangle.</summary>
         public void GetUIVertexStream(List<UIVertex> stream)
@@ -70,30 +50,12 @@ namespace UnityEngine.UI
         public abstract void ModifyMesh(VertexHelper vh);
     }
 
-    /// <summary>A copy of the mesh under it, moved by effectDistance, in effectColor.</summary>
+    /// <summary>Kept settings: the stand-in builds no UI meshes, so no effect is ever asked to modify one.</summary>
     public class Shadow : BaseMeshEffect
     {
         public Color effectColor { get; set; } = new Color(0f, 0f, 0f, 0.5f);
         public Vector2 effectDistance { get; set; } = new Vector2(1f, -1f);
-        public bool useGraphicAlpha { get; set; } = true;
 
-        public override void ModifyMesh(VertexHelper vh)
-        {
-            if (!IsActive()) return;
-            var akis = new List<UIVertex>();
-            vh.GetUIVertexStream(akis);
-            var cikis = new List<UIVertex>(akis.Count * 2);
-            foreach (var k in akis)
-            {
-                var v = k;
-                v.position += new Vector3(effectDistance.x, effectDistance.y, 0f);
-                Color32 c = effectColor;
-                if (useGraphicAlpha) c.a = (byte)(c.a * k.color.a / 255);
-                v.color = c;
-                cikis.Add(v);
-            }
-            cikis.AddRange(akis);
-            vh.AddUIVertexTriangleStream(cikis);
-        }
+        public override void ModifyMesh(VertexHelper vh) { }
     }
 }

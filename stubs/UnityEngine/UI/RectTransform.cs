@@ -8,8 +8,6 @@ namespace UnityEngine
     /// </summary>
     public class RectTransform : Transform
     {
-        public enum Axis { Horizontal, Vertical }
-
         Vector2 amin = new Vector2(0.5f, 0.5f), amax = new Vector2(0.5f, 0.5f), piv = new Vector2(0.5f, 0.5f);
         Vector2 boyut = new Vector2(100f, 100f), konum, yazilan;
         bool yazildi;
@@ -52,21 +50,11 @@ namespace UnityEngine
             }
         }
 
-        public void SetSizeWithCurrentAnchors(Axis axis, float size)
-        {
-            Vector2 u = UstBoyut(), d = sizeDelta;
-            if (axis == Axis.Horizontal) d.x = size - u.x * (amax.x - amin.x);
-            else d.y = size - u.y * (amax.y - amin.y);
-            sizeDelta = d;
-        }
-
-        Vector2 UstBoyut() => parent is RectTransform u ? u.rect.size : Vector2.zero;
-
         Vector2 Boyut()
         {
             var c = GetComponent<Canvas>();
             if (c && c.renderMode != RenderMode.WorldSpace && c.isRootCanvas) return c.EkranBoyutu();
-            return UstBoyut() * (amax - amin) + boyut;
+            return (parent is RectTransform u ? u.rect.size : Vector2.zero) * (amax - amin) + boyut;
         }
 
         // The anchor point in the parent's local space: the anchors lerped by the pivot, inside the parent's rect.

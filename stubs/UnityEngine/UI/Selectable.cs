@@ -6,19 +6,15 @@ namespace UnityEngine.UI
 {
     public struct ColorBlock
     {
-        public Color normalColor { get; set; }
         public Color highlightedColor { get; set; }
         public Color pressedColor { get; set; }
         public Color selectedColor { get; set; }
-        public Color disabledColor { get; set; }
-        public float colorMultiplier { get; set; }
         public float fadeDuration { get; set; }
 
         public static ColorBlock defaultColorBlock => new ColorBlock
         {
-            normalColor = Color.white, highlightedColor = new Color(0.9608f, 0.9608f, 0.9608f, 1f),
-            pressedColor = new Color(0.7843f, 0.7843f, 0.7843f, 1f), selectedColor = new Color(0.9608f, 0.9608f, 0.9608f, 1f),
-            disabledColor = new Color(0.7843f, 0.7843f, 0.7843f, 0.502f), colorMultiplier = 1f, fadeDuration = 0.1f
+            highlightedColor = new Color(0.9608f, 0.9608f, 0.9608f, 1f), pressedColor = new Color(0.7843f, 0.7843f, 0.7843f, 1f),
+            selectedColor = new Color(0.9608f, 0.9608f, 0.9608f, 1f), fadeDuration = 0.1f
         };
     }
 
@@ -65,12 +61,6 @@ namespace UnityEngine.UI
             return true;
         }
 
-        public virtual void Select()
-        {
-            var es = EventSystem.current;
-            if (es) es.SetSelectedGameObject(gameObject);
-        }
-
         /// <summary>Called by the EventSystem when this object is selected or deselected.</summary>
         internal virtual void SecimDegisti(bool secildi) { }
     }
@@ -85,11 +75,8 @@ namespace UnityEngine.UI
     {
         public enum Direction { LeftToRight, RightToLeft, BottomToTop, TopToBottom }
 
-        float deger, boy = 0.2f;
         public RectTransform handleRect { get; set; }
         public Direction direction { get; set; }
-        public float value { get => deger; set => deger = Mathf.Clamp01(value); }
-        public float size { get => boy; set => boy = Mathf.Clamp01(value); }
     }
 
     /// <summary>Scroll settings, kept only: nothing scrolls it but code that moves content.</summary>
@@ -119,10 +106,8 @@ namespace UnityEngine.UI
     /// </summary>
     public class InputField : Selectable
     {
-        public enum ContentType { Standard, Autocorrected, IntegerNumber, DecimalNumber, Alphanumeric, Name, EmailAddress, Password, Pin, Custom }
         public enum LineType { SingleLine, MultiLineSubmit, MultiLineNewline }
         public class OnChangeEvent : UnityEvent<string> { }
-        public class SubmitEvent : UnityEvent<string> { }
         public class EndEditEvent : UnityEvent<string> { }
 
         string metin = "", ilk;
@@ -133,32 +118,30 @@ namespace UnityEngine.UI
         public Text textComponent { get => yazi; set { yazi = value; Etiket(); } }
         public Graphic placeholder { get => yer; set { yer = value; Etiket(); } }
         public int characterLimit { get; set; }
-        public ContentType contentType { get; set; }
         public LineType lineType { get; set; }
-        public bool readOnly { get; set; }
         public bool customCaretColor { get; set; }
         public Color caretColor { get; set; } = new Color(50f / 255f, 50f / 255f, 50f / 255f, 1f);
         public int caretWidth { get; set; } = 1;
         public Color selectionColor { get; set; } = new Color(168f / 255f, 206f / 255f, 1f, 192f / 255f);
         public OnChangeEvent onValueChanged { get; set; } = new OnChangeEvent();
-        public SubmitEvent onSubmit { get; set; } = new SubmitEvent();
         public EndEditEvent onEndEdit { get; set; } = new EndEditEvent();
 
         public bool isFocused => odak;
 
         /// <summary>Setting a different text sends onValueChanged.</summary>
-        public string text { get => metin; set => Ata(value, true); }
-        public void SetTextWithoutNotify(string input) => Ata(input, false);
-
-        void Ata(string v, bool bildir)
+        public string text
         {
-            v ??= "";
-            if (metin == v) return;
-            if (lineType == LineType.SingleLine) v = v.Replace("\n", "").Replace("\t", "");
-            if (characterLimit > 0 && v.Length > characterLimit) v = v.Substring(0, characterLimit);
-            metin = v;
-            Etiket();
-            if (bildir) onValueChanged.Invoke(metin);
+            get => metin;
+            set
+            {
+                value ??= "";
+                if (metin == value) return;
+                if (lineType == LineType.SingleLine) value = value.Replace("\n", "").Replace("\t", "");
+                if (characterLimit > 0 && value.Length > characterLimit) value = value.Substring(0, characterLimit);
+                metin = value;
+                Etiket();
+                onValueChanged.Invoke(metin);
+            }
         }
 
         void Etiket()
@@ -190,7 +173,7 @@ namespace UnityEngine.UI
 
         internal override void SecimDegisti(bool secildi)
         {
-            if (secildi) { if (IsActive() && IsInteractable()) ActivateInputField(); }
+            if (secildi) ActivateInputField();
             else DeactivateInputField();
         }
 
@@ -199,18 +182,13 @@ namespace UnityEngine.UI
         /// <summary>Host: types into the field as a user would (focus, then the whole text): onValueChanged once.</summary>
         public void Yaz(string metin)
         {
-            if (readOnly || !IsActive() || !IsInteractable()) return;
+            if (!IsActive() || !IsInteractable()) return;
             ActivateInputField();
             if (odak) text = metin;
         }
 
-        /// <summary>Host: Enter. onSubmit(text), then deactivation sends onEndEdit(text).</summary>
-        public void Gonder()
-        {
-            if (!odak) return;
-            onSubmit.Invoke(metin);
-            DeactivateInputField();
-        }
+        /// <summary>Host: Enter. Deactivation sends onEndEdit(text).</summary>
+        public void Gonder() => DeactivateInputField();
 
         // Esc: the text goes back to what it was when the field was activated.
         internal void Iptal() { if (!odak) return; iptal = true; DeactivateInputField(); }

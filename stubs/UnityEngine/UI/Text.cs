@@ -11,23 +11,19 @@ namespace UnityEngine
 
     public struct CharacterInfo
     {
-        public int index, size;
-        public FontStyle style;
         public int advance { get; set; }
     }
 
     /// <summary>A dynamic font with no glyph data: every character advances Text.EN × size.</summary>
     public class Font : Object
     {
-        public Font() { }
         public Font(string name) { this.name = name; }
-        public bool dynamic => true;
 
         public void RequestCharactersInTexture(string characters, int size = 0, FontStyle style = FontStyle.Normal) { }
 
         public bool GetCharacterInfo(char ch, out CharacterInfo info, int size = 0, FontStyle style = FontStyle.Normal)
         {
-            info = new CharacterInfo { index = ch, size = size, style = style, advance = Mathf.RoundToInt(UI.Text.EN * (size > 0 ? size : 16)) };
+            info = new CharacterInfo { advance = Mathf.RoundToInt(UI.Text.EN * (size > 0 ? size : 16)) };
             return true;
         }
     }
@@ -45,7 +41,7 @@ namespace UnityEngine.UI
 {
     /// <summary>
     /// preferredWidth and preferredHeight are estimated: every character is EN × fontSize wide, a line is
-    /// SATIR × fontSize × lineSpacing high; rich-text tags are left out when supportRichText is on; with Wrap,
+    /// SATIR × fontSize high; rich-text tags are left out when supportRichText is on; with Wrap,
     /// preferredHeight wraps words at the rect's width.
     /// </summary>
     public class Text : MaskableGraphic
@@ -68,7 +64,6 @@ namespace UnityEngine.UI
         public bool supportRichText { get; set; } = true;
         public HorizontalWrapMode horizontalOverflow { get; set; }
         public VerticalWrapMode verticalOverflow { get; set; }
-        public float lineSpacing { get; set; } = 1f;
         public bool resizeTextForBestFit { get; set; }
         public int resizeTextMinSize { get; set; } = 10;
         public int resizeTextMaxSize { get; set; } = 40;
@@ -85,7 +80,7 @@ namespace UnityEngine.UI
                 string s = Gorunen;
                 if (s.Length == 0) return 0f;
                 float gen = horizontalOverflow == HorizontalWrapMode.Wrap ? rectTransform.rect.width : float.PositiveInfinity;
-                return SatirSayisi(s, gen, fontSize) * fontSize * SATIR * lineSpacing;
+                return SatirSayisi(s, gen, fontSize) * fontSize * SATIR;
             }
         }
 
@@ -125,7 +120,7 @@ namespace UnityEngine.UI
             bool sar = horizontalOverflow == HorizontalWrapMode.Wrap;
             for (int boy = resizeTextMaxSize; boy > resizeTextMinSize; boy--)
                 if ((sar || Genislik(s, boy) <= r.width)
-                    && SatirSayisi(s, sar ? r.width : float.PositiveInfinity, boy) * boy * SATIR * lineSpacing <= r.height) return boy;
+                    && SatirSayisi(s, sar ? r.width : float.PositiveInfinity, boy) * boy * SATIR <= r.height) return boy;
             return resizeTextMinSize;
         }
     }
