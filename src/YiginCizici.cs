@@ -301,7 +301,8 @@ namespace Ogutucu
             else { k = float.MaxValue; o = 1f + FAZLA * (1f - 1f / f); }
         }
 
-        float Dugum(int i, float k, float o) => Mathf.Max(0f, Mathf.Min(P[i] * o, k) - D[i]);
+        // dol: yükselişin bitince dolduracağı çukur derinliği (SeviyeUygula gibi)
+        float Dugum(int i, float k, float o, float dol = 0f) => Mathf.Max(0f, Mathf.Min(P[i] * o, k) - Mathf.Max(0f, D[i] - dol));
 
         // seviye değişti: yüzeyi yeniden hesapla; düzlük kadar çukurlar da dolar/düzelir
         void SeviyeUygula()
@@ -378,8 +379,9 @@ namespace Ogutucu
             float y = Yuzey(p);
             if (!Hazir || hedef <= seviye || !Hucre(p, out int i, out float tx, out float tz)) return y;
             Sekil(hedef, out float k, out float o);
-            float h = Mathf.Lerp(Mathf.Lerp(Dugum(i, k, o), Dugum(i + 1, k, o), tx),
-                                 Mathf.Lerp(Dugum(i + nx, k, o), Dugum(i + nx + 1, k, o), tx), tz);
+            float dol = Mathf.Min(k, pEnCok * o) - Mathf.Min(kes, pEnCok * olcek);
+            float h = Mathf.Lerp(Mathf.Lerp(Dugum(i, k, o, dol), Dugum(i + 1, k, o, dol), tx),
+                                 Mathf.Lerp(Dugum(i + nx, k, o, dol), Dugum(i + nx + 1, k, o, dol), tx), tz);
             return Mathf.Max(y, tabanY + h);
         }
 

@@ -174,11 +174,13 @@ namespace Ogutucu.Tests
         {
             OyunDurumu.YigindanSil(OyunDurumu.Baslangic / 2);
             Assert.Equal(1.5f, y.Yuzey(UZAK), 2);
+            y.Kaz(ORTA, 0.75f, 0.24f, 26);
             // As HediyeEylem does for a Deste Yağmuru: YiginaEkle, then HedefGuncelle(1.4).
             OyunDurumu.YiginaEkle(OyunDurumu.Baslangic / 4);
             y.HedefGuncelle(1.4f);
             Assert.Equal(1.5f, y.Yuzey(UZAK), 2);
             Assert.Equal(2.25f, y.HedefYuzey(UZAK), 2);
+            float cukurHedef = y.HedefYuzey(ORTA);    // where rain aims in a crater: the rise fills it too
             Kare(1.3f);
             Assert.False(y.DolguYukseliyor);
             Assert.Equal(1.5f, y.Yuzey(UZAK), 2);
@@ -190,6 +192,7 @@ namespace Ogutucu.Tests
             Assert.False(y.DolguYukseliyor);
             Assert.Equal(2.25f, y.Yuzey(UZAK), 2);
             Assert.Equal(2.25f, Isin(UZAK), 2);
+            Assert.Equal(cukurHedef, y.Yuzey(ORTA), 2);
         }
 
         [Fact]
