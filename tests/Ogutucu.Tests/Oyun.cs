@@ -99,14 +99,6 @@ namespace Ogutucu.Tests
             return Cikti;
         }
 
-        /// <summary>Runs a whole script to its end and gives the output.</summary>
-        public static string Oyna(string komutlar, params string[] argumanlar)
-        {
-            using var o = new Oyun(null, argumanlar);
-            o.Yaz(komutlar);
-            return o.Bitir();
-        }
-
         public void Dispose()
         {
             if (!p.HasExited) Bitir();
