@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Text.RegularExpressions;
 using Xunit;
 
 namespace Ogutucu.Tests
@@ -17,6 +18,17 @@ namespace Ogutucu.Tests
             Assert.Contains("KK: aletler birinci kişi ele taşındı: 3", log);
             Assert.Contains("Y I Ğ I N D A    K A L A N", ekran);
             Assert.Contains("AYARLAR", ekran);
+        }
+
+        // -kk_yavas adds 26 ms to every frame: the measurement log reads the real rate, about 1000/26 ≈ 38 fps.
+        [Fact]
+        public void OlcumYavasAnahtariylaGercekFpsYazar()
+        {
+            using var o = new Oyun(null, "-kk_varsayilan", "-kk_yavas");
+            string log = o.Yaz("bekle 5").Bitir();
+            var fps = Regex.Match(log, @"KK ölçüm: fps (\d+)[.,]\d");
+            Assert.True(fps.Success, log);
+            Assert.True(int.Parse(fps.Groups[1].Value) < 45, fps.Value);
         }
 
         // -kk_otodeneme DIR: one screenshot a tool after digging with it at the heap, a last one, then the game quits.

@@ -71,11 +71,17 @@ namespace UnityEngine
         public static int frameCount { get; private set; }
         public static float realtimeSinceStartup => (float)saat.Elapsed.TotalSeconds;
 
-        internal static void Sifirla() { time = deltaTime = unscaledTime = unscaledDeltaTime = 0f; frameCount = 0; saat.Restart(); }
+        static double onceki;
+
+        internal static void Sifirla() { time = deltaTime = unscaledTime = unscaledDeltaTime = 0f; frameCount = 0; onceki = 0; saat.Restart(); }
+        // Unscaled time is the real clock, as in Unity: the time since the last frame began (the first
+        // frame takes dt). Play's time (deltaTime, time) stays on the host's fixed step dt.
         internal static void Ilerle(float dt)
         {
+            double simdi = saat.Elapsed.TotalSeconds;
+            unscaledDeltaTime = frameCount == 0 ? dt : (float)(simdi - onceki);
+            unscaledTime += unscaledDeltaTime; onceki = simdi;
             frameCount++;
-            unscaledDeltaTime = dt; unscaledTime += dt;
             deltaTime = Math.Min(dt, 1f / 3f); // Unity's maximumDeltaTime
             time += deltaTime;
         }

@@ -14,7 +14,8 @@ namespace UnityEngine
         public double gpuFrameTime;
     }
 
-    // The stand-in's frame is all CPU: the last frame's real duration, and no GPU time.
+    // The stand-in's frame is all CPU: the last frame's real duration (Time.unscaledDeltaTime, the real
+    // clock's time since the frame before began), and no GPU time.
     public static class FrameTimingManager
     {
         static int yakalanan = -1;
