@@ -73,7 +73,7 @@ namespace UnityEngine
 
         static double onceki;
 
-        internal static void Sifirla() { time = deltaTime = unscaledTime = unscaledDeltaTime = 0f; frameCount = 0; onceki = 0; saat.Restart(); }
+        internal static void Sifirla() { time = deltaTime = unscaledTime = unscaledDeltaTime = 0f; frameCount = 0; saat.Restart(); }
         // Unscaled time is the real clock, as in Unity: the time since the last frame began (the first
         // frame takes dt). Play's time (deltaTime, time) stays on the host's fixed step dt.
         internal static void Ilerle(float dt)
