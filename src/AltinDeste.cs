@@ -98,7 +98,13 @@ namespace Ogutucu
             OyunDurumu.TurBitti += TurBitti;
         }
 
-        void OnDestroy() { OyunDurumu.TurBitti -= TurBitti; if (Ornek == this) Ornek = null; }
+        void OnDestroy()
+        {
+            OyunDurumu.TurBitti -= TurBitti; if (Ornek == this) Ornek = null;
+            // The materials, their textures and the meshes made in Kur are released with it.
+            foreach (var m in new[] { isikMalz, halkaMalz }) if (m) Destroy(m.GetTexture("_MainTex"));
+            foreach (Object o in new Object[] { altinMalz, isikMalz, halkaMalz, isikMesh, halkaMesh }) if (o) Destroy(o);
+        }
 
         /// <summary>
         /// At round end a visible bonus is removed and the first-spawn delay starts again.

@@ -64,6 +64,8 @@ namespace Ogutucu
         {
             // Clears the static only if it still points at this instance.
             if (Ornek == this) Ornek = null;
+            if (malz) { Destroy(malz.GetTexture("_MainTex")); Destroy(malz); }
+            if (mesh) Destroy(mesh);
         }
 
         static Texture2D PufDoku()

@@ -324,7 +324,7 @@ namespace Ogutucu
 			foreach (var (m, k, c) in kopan)
 			{
 				var pp = (Vector3)m.GetColumn(3);
-				var yon = nokta - pp; yon.y = 0f;
+				var yon = pp - nokta; yon.y = 0f;
 				float uz = yon.magnitude;
 				// A piece at the point itself gets a random direction that may also point up or
 				// down.

@@ -111,7 +111,7 @@ namespace Ogutucu {
             }
             return false;
         }
-        void OnDestroy(){Hediye.Remove(this);if(Ana==this)Ana=null;}
+        void OnDestroy(){Hediye.Remove(this);if(Ana==this)Ana=null;if(isinMesh)Destroy(isinMesh);if(halkaMesh)Destroy(halkaMesh);}
         static Texture2D HalkaDoku(){
             const int N=96;
             var d=new Texture2D(N,N,TextureFormat.RGBA32,true){wrapMode=TextureWrapMode.Clamp,name="KK_DronHalkaDoku"};
@@ -289,7 +289,7 @@ namespace Ogutucu {
                     yukDeger=kz.deste>0||kz.deger>0?kap:0;
                     yukKatman=kz.katman;
                     tasinan=yukDeger>0?Mathf.Clamp(2+sv,3,7):0;
-                    Uc(izgara.position+Vector3.up*2.6f);
+                    if(izgara)Uc(izgara.position+Vector3.up*2.6f);
                     asama=3;break;
                 case 3:if(Ilerle(hiz)){bekle=0.8f;asama=4;}break;
                 case 4:

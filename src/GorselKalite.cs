@@ -15,18 +15,19 @@ namespace Ogutucu
         private float pencereBas;
         private int pencereKare;
         private int kotuPencere;
+        private System.Action<string> ayarDinle;
 
         void Start()
         {
             olcumBasla = Time.realtimeSinceStartup + 10f;
-            OyunAyar.Degisti += a => { if (a == null || a == "kalite") Uygula(); };
+            OyunAyar.Degisti += ayarDinle = a => { if (a == null || a == "kalite") Uygula(); };
             Uygula();
         }
 
         /// <summary>
         /// Kademe is static, so -1 forces the next instance to apply its level.
         /// </summary>
-        void OnDestroy() { Kademe = -1; }
+        void OnDestroy() { OyunAyar.Degisti -= ayarDinle; Kademe = -1; }
 
         void OnApplicationFocus(bool odak)
         {

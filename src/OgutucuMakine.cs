@@ -211,7 +211,7 @@ namespace Ogutucu
                 var nm = Vector3.Cross(a, b2).normalized;
                 v.Add(c - a - b2); v.Add(c - a + b2); v.Add(c + a + b2); v.Add(c + a - b2);
                 for (int k = 0; k < 4; k++) n.Add(nm);
-                tr.AddRange(new[] { i, i + 1, i + 2, i, i + 2, i + 3 });
+                tr.AddRange(new[] { i, i + 2, i + 1, i, i + 3, i + 2 });
             }
             var R = Vector3.right * x / 2f; var Up = Vector3.up * y / 2f; var F = Vector3.forward * z / 2f;
             Yuz(Up, F, R); Yuz(-Up, R, F); Yuz(R, Up, F); Yuz(-R, F, Up); Yuz(F, R, Up); Yuz(-F, Up, R);
@@ -246,6 +246,10 @@ namespace Ogutucu
             // Unsubscribes so the dropper does not keep calling a destroyed machine.
             if (dustuBagli && Dokulme.Ornek) Dokulme.Ornek.Dustu -= TekDustu;
             if (Ornek == this) Ornek = null;
+            // The glass copies made in Kur and the chip mesh are this machine's own.
+            foreach (var r in GetComponentsInChildren<MeshRenderer>(true))
+                foreach (var m in r.sharedMaterials) if (m && m.name == "OM_Cam_Yansimasiz") Destroy(m);
+            if (kirMesh) Destroy(kirMesh);
         }
 
         // ----- Kırpıntılar (öğütülen kayaç): ağızdan fırlar, düşer, sönümlenir. Hepsi tek
@@ -288,10 +292,10 @@ namespace Ogutucu
             // Speeds up at 900 deg/s² and slows at 420, so idle to full (55 to 540) takes about
             // 0.54 s and stopping from full takes about 1.3 s.
             hiz = Mathf.MoveTowards(hiz, hedef, dt * (hedef > hiz ? 900f : 420f));
-            if (merA) merA.Rotate(sagEksen, hiz * dt, Space.Self);
+            if (merA) merA.Rotate(sagEksen, hiz * dt, Space.World);
             // The second roller turns the other way, 1.1 times as fast.
-            if (merB) merB.Rotate(sagEksen, -hiz * 1.1f * dt, Space.Self);
-            if (volan) volan.Rotate(sagEksen, hiz * 0.6f * dt, Space.Self);
+            if (merB) merB.Rotate(sagEksen, -hiz * 1.1f * dt, Space.World);
+            if (volan) volan.Rotate(sagEksen, hiz * 0.6f * dt, Space.World);
             // Motor sesi: ses düzeyi ve perde merdane hızını izler.
             darbe = Mathf.MoveTowards(darbe, 0f, dt * 3f);
             parla = Mathf.MoveTowards(parla, 0f, dt * 2.2f);
@@ -366,8 +370,8 @@ namespace Ogutucu
             }
             // Fenerler işliyorken ya da kilitte zıt yönlerde döner; kırmızı yalnız kilitte.
             float fenH = (isliyor || kilit) ? 420f : 0f;
-            if (fen0) fen0.Rotate(ustEksen, fenH * dt, Space.Self);
-            if (fen1) fen1.Rotate(ustEksen, -fenH * dt, Space.Self);
+            if (fen0) fen0.Rotate(ustEksen, fenH * dt, Space.World);
+            if (fen1) fen1.Rotate(ustEksen, -fenH * dt, Space.World);
             var fr = kilit ? KIRMIZI : FENER;
             Emis(fenerKubbe, fr * ((isliyor || kilit) ? 1.5f + 1.5f * Mathf.Abs(Mathf.Sin(t * 6f)) : 0.5f));
             if (dugme)

@@ -130,7 +130,7 @@ namespace Ogutucu
         {
             // When the boost has expired, any unspent budget is dropped here as well.
             if (!SuperVakum) { SuperButce = 0L; return 0L; }
-            if (SuperButce <= 0L || Kalan <= 0L) return 0L;
+            if (turBitti || SuperButce <= 0L || Kalan <= 0L) return 0L;
             // Takes at least 1 unit per call even when SuperHiz*dt is tiny, but never more than
             // the remaining budget.
             long c = (long)Math.Min(SuperButce, Math.Max(1.0, SuperHiz * dt));

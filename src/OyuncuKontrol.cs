@@ -470,7 +470,7 @@ namespace Ogutucu
             // YuktenTasan unless OyunDurumu is locked.
             int istenen = Mathf.Max(1, sonuc.deste) * OyunDurumu.YUK_CARPAN[3];
             int alinan = OyunDurumu.Topla(istenen, sonuc.katman);
-            Aldi?.Invoke(istenen);
+            Aldi?.Invoke(alinan);
             if (alinan < istenen && !OyunDurumu.Kilitli)
                 OyunDurumu.YuktenTasan(istenen - alinan, sonuc.katman);
             if (Dokulme.Ornek) Dokulme.Ornek.KaziDokul(CekimHedef, SUPER_YARICAP, 3);

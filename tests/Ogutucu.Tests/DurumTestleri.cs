@@ -1,4 +1,6 @@
 using System;
+using System.Linq;
+using System.Reflection;
 using UnityEngine;
 using Xunit;
 
@@ -124,6 +126,40 @@ namespace Ogutucu.Tests
                 Assert.Equal((0L, 1000), (OyunDurumu.Kirpinti, OyunDurumu.Topla(1000, 0)));
             }
             finally { OyunDurumu.TurBitti -= dinle; }
+        }
+
+        [Fact]
+        public void OgutucuMakinesiDondurulunceMerdaneVeFenerKendiEksenindeDonerKirpintiDisaBakar()
+        {
+            // Set up as OyunBaslat does (turned 90°), grinding, so the rollers and the lamps turn.
+            var eski = new GameObject("Ogutucu");
+            try
+            {
+                Assert.True(OgutucuMakine.Kur(eski, 90f));
+                Transform m = OgutucuMakine.Ornek.transform;
+                Transform T(string ad) => m.GetComponentsInChildren<Transform>().First(t => t.name == ad);
+                Vector3 sag = (T("OY_Ref_Sag").position - m.position).normalized, ust = (T("OY_Ref_Ust").position - m.position).normalized;
+                OyunDurumu.Topla(3000, 1);
+                OyunDurumu.Bosalt();
+                var parca = new[] { ("OY_Merdane_A", sag), ("OY_Merdane_B", sag), ("OY_Volan", sag), ("OY_Fener_0", ust), ("OY_Fener_1", ust) };
+                var once = parca.Select(p => T(p.Item1).rotation).ToArray();
+                Kare(0.5f, 1f / 60f);
+                for (int i = 0; i < parca.Length; i++)
+                {
+                    Quaternion don = T(parca[i].Item1).rotation * Quaternion.Inverse(once[i]);
+                    Assert.True(Mathf.Abs(Quaternion.Dot(don, Quaternion.identity)) < 0.99f, parca[i].Item1 + " dönmedi");
+                    Assert.True(Vector3.Distance(don * parca[i].Item2, parca[i].Item2) < 1e-3f, parca[i].Item1 + " başka eksende döndü");
+                }
+
+                // Each face of a chip is wound (clockwise, seen from outside) the way its normal points.
+                var kir = (Mesh)typeof(OgutucuMakine).GetField("kirMesh", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(OgutucuMakine.Ornek);
+                Vector3[] v = kir.vertices, n = kir.normals;
+                int[] tr = kir.triangles;
+                Assert.Equal(36, tr.Length);
+                for (int i = 0; i < tr.Length; i += 3)
+                    Assert.True(Vector3.Dot(Vector3.Cross(v[tr[i + 1]] - v[tr[i]], v[tr[i + 2]] - v[tr[i]]), n[tr[i]]) > 0f, "yüz " + i / 3);
+            }
+            finally { UnityEngine.Object.Destroy(eski); Motor.Kare(0.1f); }
         }
     }
 }

@@ -1,8 +1,10 @@
 using System;
+using System.Collections;
 using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using UnityEngine;
 using Xunit;
 
@@ -167,6 +169,34 @@ namespace Ogutucu.Tests
             OyunDurumu.YigindanSil(OyunDurumu.Kalan);
             Assert.Equal(y.tabanY, y.Yuzey(UZAK), 4);
             Assert.False(y.ParaVar(UZAK));
+        }
+
+        [Fact]
+        public void KaziDokulKopanDesteleriKaziNoktasindanDisariSavurur()
+        {
+            var dk = kok.AddComponent<Dokulme>();
+            dk.Kur(y, null, null);
+            dk.KaziDokul(ORTA, 0.75f, 2);                                // the bucket's dig, as OyuncuKontrol.Kaz calls it
+            Assert.True(dk.DesteSayi > 0);
+            foreach (object g in (IList)typeof(Dokulme).GetField("govdeler", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(dk))
+            {
+                if ((bool)g.GetType().GetField("yaprak").GetValue(g)) continue;
+                Vector3 p = (Vector3)g.GetType().GetField("p").GetValue(g) - ORTA, v = (Vector3)g.GetType().GetField("v").GetValue(g);
+                Assert.True(p.x * v.x + p.z * v.z > 0f, $"deste {p} hız {v}");
+            }
+        }
+
+        [Fact]
+        public void OgutucusuzDronKazdiginiBirakipOgutur()
+        {
+            // A gift drone set up with no grinder (Kur allows it): it digs, then drops the load where it is.
+            var d = new GameObject("Dron").AddComponent<DronTasiyici>();
+            d.transform.SetParent(kok.transform, false);
+            d.transform.position = new Vector3(0f, 5f, 0f);
+            d.hediyeDronu = true;
+            d.Kur(y, null);
+            Kare(4f);
+            Assert.True(OyunDurumu.Ogutulen > 0);
         }
 
         [Fact]

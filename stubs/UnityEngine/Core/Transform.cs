@@ -4,7 +4,7 @@ using System.Collections.Generic;
 
 namespace UnityEngine
 {
-    public enum Space { Self = 1 }
+    public enum Space { World = 0, Self = 1 }
 
     public class Transform : Component, IEnumerable
     {
@@ -81,7 +81,11 @@ namespace UnityEngine
 
         public void SetPositionAndRotation(Vector3 position, Quaternion rotation) { this.position = position; this.rotation = rotation; }
 
-        public void Rotate(Vector3 axis, float angle, Space relativeTo = Space.Self) => yerelDonus = yerelDonus * Quaternion.AngleAxis(angle, axis);
+        public void Rotate(Vector3 axis, float angle, Space relativeTo = Space.Self)
+        {
+            if (relativeTo == Space.Self) yerelDonus = yerelDonus * Quaternion.AngleAxis(angle, axis);
+            else rotation = Quaternion.AngleAxis(angle, axis) * rotation;
+        }
 
         public Vector3 TransformPoint(Vector3 position)
         {

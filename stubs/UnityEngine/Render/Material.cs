@@ -53,6 +53,7 @@ namespace UnityEngine
         public Color GetColor(int nameID) => ozellik.TryGetValue(nameID, out var v) && v is Color c ? c : default;
         public void SetVector(string name, Vector4 value) => ozellik[Shader.PropertyToID(name)] = value;
         public void SetTexture(string name, Texture value) => ozellik[Shader.PropertyToID(name)] = value;
+        public Texture GetTexture(string name) => ozellik.TryGetValue(Shader.PropertyToID(name), out var v) ? v as Texture : null;
 
         // Keywords pick shader variants; the stand-in has none and nothing reads them back.
         public void EnableKeyword(string keyword) { }
