@@ -190,6 +190,8 @@ namespace ObneRex
             if (kod == 4001)
             {
                 var r = await Istemci.KodDogrula(Kod);
+                // As in Baslat, a network failure retries the same code rather than dropping it.
+                while (r.Ag) { Durum(r.Neden, false); await Task.Delay(10000); r = await Istemci.KodDogrula(Kod); }
                 if (r.Gecerli) { Basla(Kod, r.Demo); return; }
                 // If the rejected code was the remembered demo code, a new demo code is fetched
                 // without asking the streamer.
@@ -268,9 +270,9 @@ namespace ObneRex
                 if (isteme.result == UnityWebRequest.Result.Success)
                 {
                     t = DownloadHandlerTexture.GetContent(isteme);
-                    // Past 300 entries the whole cache is dropped at once, so it never holds more
-                    // than 301 textures.
-                    if (resimler.Count > 300) resimler.Clear();
+                    // Past 300 entries the whole cache is dropped and its textures destroyed at once,
+                    // so it never holds more than 301 textures.
+                    if (resimler.Count > 300) { foreach (var eski in resimler.Values) if (eski) Destroy(eski); resimler.Clear(); }
                     resimler[url] = t;
                 }
                 bitti(t);

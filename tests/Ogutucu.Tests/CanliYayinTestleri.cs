@@ -20,8 +20,8 @@ namespace Ogutucu.Tests
     {
         const string HAZIR_BAS = "YAYINA HAZIRIM'a bas", CANLI = "Bağlandı · demo izleyiciler";
 
-        /// <summary>One server stand-in on a free port and the game pointed at it.</summary>
-        sealed class Canli : IDisposable
+        /// <summary>One server stand-in on a free port and, unless told not to, the game pointed at it.</summary>
+        internal sealed class Canli : IDisposable
         {
             readonly Process sunucu;
             readonly StringBuilder gunluk = new StringBuilder();
@@ -29,7 +29,7 @@ namespace Ogutucu.Tests
             public readonly string Adres;
             public readonly Oyun Oyun;
 
-            public Canli()
+            public Canli(bool oyunla = true)
             {
                 var l = new TcpListener(IPAddress.Loopback, 0); l.Start();
                 int port = ((IPEndPoint)l.LocalEndpoint).Port; l.Stop();
@@ -38,6 +38,7 @@ namespace Ogutucu.Tests
                 sunucu.OutputDataReceived += (_, e) => { if (e.Data != null) lock (gunluk) gunluk.AppendLine(e.Data); };
                 sunucu.BeginOutputReadLine();
                 Bekle(() => { try { return http.GetAsync(Adres + "/durum?kod=x").Result.IsSuccessStatusCode; } catch (Exception) { return false; } }, "sunucu");
+                if (!oyunla) return;
                 Oyun = new Oyun(null, "-kk_varsayilan", "-kk_yerel", "-kk_yerelsunucu", Adres);
                 Bekle(() => Gunluk.Contains("soket açıldı"), "soket");
             }
@@ -73,7 +74,7 @@ namespace Ogutucu.Tests
 
             public void Dispose()
             {
-                Oyun.Dispose();
+                Oyun?.Dispose();
                 try { sunucu.Kill(true); sunucu.WaitForExit(); } catch (InvalidOperationException) { }
                 sunucu.Dispose(); http.Dispose();
             }
@@ -169,6 +170,38 @@ namespace Ogutucu.Tests
             Assert.Contains("@kk_dronci_uzun_a", e);    // the tag over the drone: "@" and 16 characters
             // The tag's avatar comes through the client's image proxy.
             c.Bekle(() => c.Gunluk.Contains("GET /img?u=" + Uri.EscapeDataString(avatar) + " → 200"), "avatar");
+        }
+    }
+
+    /// <summary>The client's avatar pictures (KKBaglanti.Avatar), in process, through the server stand-in's /img.</summary>
+    [Collection("Durum")]
+    public class KKResimTestleri
+    {
+        [Fact]
+        public void Avatar_onbellegi_300u_asinca_biraktigi_resimleri_yok_eder()
+        {
+            if (Environment.GetEnvironmentVariable("OGUTUCU_VERI") == null)
+                Environment.SetEnvironmentVariable("OGUTUCU_VERI", Oyun.YeniVeri());
+            UnityEngine.Motor.Baslat();
+            using var c = new CanliYayinTestleri.Canli(oyunla: false);
+            var go = new UnityEngine.GameObject("KK_Baglanti");
+            go.SetActive(false);
+            var bag = go.AddComponent<ObneRex.KKBaglanti>();
+            bag.yerelDeneme = true; bag.yerelSunucu = c.Adres;
+            go.SetActive(true);
+            try
+            {
+                // 302 viewers' avatars: the last one drops the 301 cached before it.
+                var dokular = new List<UnityEngine.Texture2D>();
+                for (int i = 0; i < 302; i++)
+                    bag.Avatar(new ObneRex.KKKisi { Avatar = c.Adres + "/avatar/kk" + i + ".png" }, t => dokular.Add(t));
+                var s = Stopwatch.StartNew();
+                while (dokular.Count < 302 && s.Elapsed.TotalSeconds < 60) { UnityEngine.Motor.Kare(0.02f); Thread.Sleep(5); }
+                Assert.Equal(302, dokular.Count);
+                Assert.True(dokular.All(t => t is not null));          // each download gave a picture
+                Assert.Equal(301, dokular.Count(t => !t));
+            }
+            finally { UnityEngine.Object.Destroy(go); UnityEngine.Motor.Kare(0.02f); }
         }
     }
 }
