@@ -1,4 +1,3 @@
-using Ogutucu.Cizim;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.InputSystem.UI;
