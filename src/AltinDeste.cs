@@ -232,7 +232,7 @@ namespace Ogutucu
             if (m <= 0) return;
             int kat = yigin.KatmanAt(konum.y);    // alınan noktanın katmanı
             var k = OyunDurumu.DronOgut(m, kat);
-            if (DarbeEfekti.Ornek) DarbeEfekti.Ornek.Darbe(konum, 2, DUSUS);   // "al" darbesi
+            if (DarbeEfekti.Ornek) DarbeEfekti.Ornek.Darbe(konum, 2, 1.3f);   // "al" darbesi
             Ses.Cal("altin_al", 0.55f, 3, 0.5f, 0f);
             if (OyunArayuz.Ornek) OyunArayuz.Ornek.AltinAlindi(m, k);
             Debug.Log($"KK altın deste alındı: {m} öğütüldü, {k} kırpıntı");

@@ -81,7 +81,7 @@ namespace Ogutucu
 			izgara = iz;
 			this.engel = engel;
 			tepeY = engel ? engel.bounds.max.y + 0.15f : izgara ? izgara.position.y + 1.6f : 4f;
-			maske = ~(1 << 2);   // Ignore Raycast disinda her katman
+			maske = Physics.DefaultRaycastLayers;   // Ignore Raycast disinda her katman
 			// Bant birakilacak merkez, izgaranin GEOMETRISI (renderer sinirlarinin ustu).
 			izMerkez = izgara ? izgara.position : Vector3.zero;
 			if (izgara)
@@ -99,9 +99,9 @@ namespace Ogutucu
 		private void BantBul()
 		{
 			bantArandi = true;
-			// Hopper bodies are deleted ATIS_G below the hopper top; without a hopper collider the
+			// Hopper bodies are deleted 2.2 below the hopper top; without a hopper collider the
 			// threshold is -20.
-			yutY = engel ? engel.bounds.max.y - ATIS_G : -20f;
+			yutY = engel ? engel.bounds.max.y - 2.2f : -20f;
 			if (izgara && engel)
 			{
 				// bant izgaradan engele dogru akar
@@ -299,7 +299,7 @@ namespace Ogutucu
 			float dr = r * 0.85f;
 			float eksen = Mathf.Max(r * 1.6f, 1f);
 			float amp = Mathf.Max(r * 2.3f, 1.6f);
-			float tus = Mathf.Max(r * 3f, ATIS_G);
+			float tus = Mathf.Max(r * 3f, 2.2f);
 			float sure = Time.time;
 			KopanKaydir(nokta, yigin.Kopar(nokta, dr, eksen, orta));
 			if (alet == 1 || alet == 2 || alet == 0)      // gecikmeli dalgalar

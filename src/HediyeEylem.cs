@@ -385,7 +385,7 @@ namespace Ogutucu
         {
             int acik = 0;
             // acik ends as the highest unlocked tool index among 1..3, or 0 when none is unlocked.
-            for (int i = 1; i < 4; i++) if (OyunDurumu.AletAcik(i)) acik = i;
+            for (int i = 1; i < ALET_YETENEK.Length; i++) if (OyunDurumu.AletAcik(i)) acik = i;
             // An upgrade unlocks the next tool and selects it. A downgrade locks the highest tool
             // and selects the one below.
             if (yon > 0 && acik < 3)

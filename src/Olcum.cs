@@ -80,7 +80,7 @@ namespace Ogutucu
             oy.TestIsinla(new Vector3(-15f, 0.05f, -25.3f), 0f, 42f);
             yield return new WaitForSecondsRealtime(1f);
             string[] adlar = { "el", "kurek", "kova", "vakum" };
-            for (int al = 0; al < 4; al++)
+            for (int al = 0; al < OyuncuKontrol.ALET_SAYISI; al++)
             {
                 // Raises adlar[1..al] to level 1 but never lowers one; "el" is never touched.
                 for (int d = 1; d <= al; d++) { Yetenek y = OyunDurumu.Y(adlar[d]); if (y != null && y.seviye < 1) y.seviye = 1; }

@@ -44,7 +44,7 @@ namespace Ogutucu
         private void CanliEkranKur(Transform k)
         {
             // WIN
-            var w = Panel(k, "Win", new Vector2(0.5f, GUV_UST), new Vector2(0.5f, 1f), new Vector2(0, -150), new Vector2(150, 46), new Color(0.035f, 0.045f, 0.06f, ALIM_BEKLE), 23);
+            var w = Panel(k, "Win", new Vector2(0.5f, GUV_UST), new Vector2(0.5f, 1f), new Vector2(0, -150), new Vector2(150, 46), new Color(0.035f, 0.045f, 0.06f, 0.8f), 23);
             Cerceve(w, new Color(ALTIN.r, ALTIN.g, ALTIN.b, 0.45f), 23);
             wKutu = w.rectTransform;
             YaziF(sayiYazi, w.transform, "Ad", "WIN", 30, TextAnchor.MiddleLeft, ALTIN, new Vector2(0, 0.5f), new Vector2(0, 0.5f), new Vector2(20, 1), new Vector2(60, 40));
@@ -54,7 +54,7 @@ namespace Ogutucu
             EtkiKur(k);
             AfisKur(k);
             // DEMO
-            var dem = Panel(k, "Demo", new Vector2(0.5f, YUK_ALT), Vector2.zero, new Vector2(-374, AFIS_Y), new Vector2(110, 40), new Color(0.85f, 0.25f, 0.2f, 0.9f), 20);
+            var dem = Panel(k, "Demo", new Vector2(0.5f, YUK_ALT), Vector2.zero, new Vector2(-374, 130), new Vector2(110, 40), new Color(0.85f, 0.25f, 0.2f, 0.9f), 20);
             YaziF(sayiYazi, dem.transform, "Y", "DEMO", 28, TextAnchor.MiddleCenter, Color.white, ORTA, ORTA, new Vector2(0, 1), new Vector2(110, 36));
             demoRozet = dem.gameObject; demoRozet.SetActive(false);
             // ŞERİT — dokunulabilir durum şeridi.
@@ -86,7 +86,7 @@ namespace Ogutucu
             // When afisKare equals the current frame, the amount is written into that banner
             // instead of flying. afisKare is reset to -1, so only one amount merges per banner.
             if (afisKare == Time.frameCount) { afisKare = -1; AfisMiktarYaz(miktar); SayacDegisim(miktar); return; }
-            var renk = miktar < 0 ? new Color(1f, 0.36f, 0.3f) : YESIL_ACIK;
+            var renk = miktar < 0 ? EKSI_RENK : YESIL_ACIK;
             var t = YaziF(sayiYazi, sayacUst, "Miktar", (string.IsNullOrEmpty(ad) ? "" : "@" + Kisalt(ad, 16) + "  ") + MiktarYazi(miktar), 58,
                 TextAnchor.MiddleCenter, renk, new Vector2(0.5f, GUV_UST), new Vector2(0.5f, 0.5f), new Vector2(0, -405), new Vector2(1040, 70));
             Golge(t, 2.6f, 5f);
@@ -299,11 +299,11 @@ namespace Ogutucu
         // ---- Aktif etki hapları ----
         private void EtkiKur(Transform k)
         {
-            etkiKok = Dikdortgen(k, "Etkiler", new Vector2(0.5f, GUV_UST), new Vector2(0.5f, 1f), new Vector2(0, -212), new Vector2(KART_W, HAP_H));
+            etkiKok = Dikdortgen(k, "Etkiler", new Vector2(0.5f, GUV_UST), new Vector2(0.5f, 1f), new Vector2(0, -212), new Vector2(1000, HAP_H));
             Hap("ÖĞÜTÜCÜ KİLİTLİ", new Color(1f, 0.38f, 0.32f), () => OyunDurumu.KilitBitis);
             Hap("SÜPER VAKUM", TURUNCU, () => OyunDurumu.SuperBitis);
             Hap("KOŞU HIZI", new Color(0.36f, 0.86f, 1f), () => OyunDurumu.KosuBitis);
-            Hap("DEV ÇANTA", new Color(ALIM_BEKLE, 0.58f, 1f), () => OyunDurumu.CantaBitis);
+            Hap("DEV ÇANTA", new Color(0.8f, 0.58f, 1f), () => OyunDurumu.CantaBitis);
             Hap("BUZ", new Color(0.66f, 0.92f, 1f), () => OyunDurumu.BuzBitis);
             // Buz buğusu perdesi — tam ekran, ilk sırada.
             var kok = ekranGrup ? ekranGrup.transform : k;

@@ -191,7 +191,7 @@ namespace Ogutucu
         private int menuAcilisKare = -1;
         private readonly List<EtkiHap> etkiler = new List<EtkiHap>();
         private string kodYazi = "", kodNot = "";
-        private Color kodNotRenk = new Color(0.92f, 0.45f, 0.38f);
+        private Color kodNotRenk = KIRMIZIMSI;
         private string sekme = "genel";
         private readonly Dictionary<string, Text> sekmeYazi = new Dictionary<string, Text>();
         private readonly Dictionary<string, UnityEngine.UI.Image> sekmeArka = new Dictionary<string, UnityEngine.UI.Image>();

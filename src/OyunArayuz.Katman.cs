@@ -56,7 +56,7 @@ namespace Ogutucu
             Cerceve(kutu, new Color(ALTIN.r, ALTIN.g, ALTIN.b, 0.45f), 24);
 
             YaziF(sayiYazi, kutu.transform, "Baslik", baslik, 40, TextAnchor.MiddleLeft, Color.white,
-                new Vector2(0, 1), new Vector2(0, 1), new Vector2(34, -22), new Vector2(w - 140, HAP_H));
+                new Vector2(0, 1), new Vector2(0, 1), new Vector2(34, -22), new Vector2(w - 140, 50));
             if (!string.IsNullOrEmpty(alt))
                 Yazi(kutu.transform, "Alt", alt, 23, TextAnchor.UpperLeft, GRI, new Vector2(0, 1), new Vector2(0, 1), new Vector2(36, -78), new Vector2(w - 72, 30)).horizontalOverflow = HorizontalWrapMode.Wrap;
 
@@ -114,7 +114,7 @@ namespace Ogutucu
             // A transparent Image lets drags on empty parts of the viewport reach the scroll
             // handling.
             Image sensor = kap.gameObject.AddComponent<Image>();
-            sensor.color = new Color(0, 0, 0, 0f);
+            sensor.color = Color.clear;
             sensor.raycastTarget = true;
             kap.gameObject.AddComponent<RectMask2D>();
 
@@ -166,7 +166,7 @@ namespace Ogutucu
             float liste_h = 1260;
             RectTransform kap = Dikdortgen(k, "Gorunum", new Vector2(0.5f, 1), new Vector2(0.5f, 1), new Vector2(0, -210), new Vector2(844, liste_h));
             Image sensor = kap.gameObject.AddComponent<Image>();
-            sensor.color = new Color(0, 0, 0, 0f);
+            sensor.color = Color.clear;
             sensor.raycastTarget = true;
             RectMask2D maske = kap.gameObject.AddComponent<RectMask2D>();
             maske.softness = new Vector2Int(0, 14);
@@ -268,7 +268,7 @@ namespace Ogutucu
             Button dugme = Dugme(seciciListe, "Oge", "", new Vector2(0, 1), new Vector2(0, 1), new Vector2(x, y), new Vector2(w, h),
                 new Color(1, 1, 1, buSecili ? 0.10f : 0.045f), Color.white, 20, () => SeciciSec(ad), out _, 16f);
             Image kart = (Image)dugme.targetGraphic;
-            Cerceve(kart, buSecili ? new Color(YESIL.r, YESIL.g, YESIL.b, 0.85f) : new Color(1, 1, 1, 0.12f), 16f);
+            Cerceve(kart, buSecili ? new Color(YESIL.r, YESIL.g, YESIL.b, 0.85f) : KENAR, 16f);
 
             HediyeResmi(kart.transform, ad, new Vector2(48, 0), 64);
             Text aY = Yazi(kart.transform, "Ad", ad, 24, TextAnchor.LowerLeft, Color.white,
@@ -288,7 +288,7 @@ namespace Ogutucu
             // Read the old binding before Ata changes it, so the message can say where the gift
             // was moved from.
             string onceGiden = HediyeEslem.Bagli(ad);
-            Ses.Cal("tik", GUV_ALT);
+            Ses.Cal("tik", 0.35f);
             KatmanKapat();
             HediyeEslem.Ata(ad, eylem);
             MenuUyari(onceGiden != null && onceGiden != eylem

@@ -59,7 +59,7 @@ namespace Ogutucu
             kg.ust = new Color(0.085f, 0.095f, 0.125f, 1); kg.alt = new Color(0.026f, 0.03f, 0.042f, 1);
             kart.raycastTarget = true;
             Cerceve(kart, new Color(ALTIN.r, ALTIN.g, ALTIN.b, 0.38f), 30);
-            Resim(kart.transform, "UstIsik", new Vector2(0.5f, 1), new Vector2(0.5f, 1), new Vector2(0, -3), new Vector2(PLAKA_W, 2), new Color(1, .92f, .65f, .28f));
+            Resim(kart.transform, "UstIsik", new Vector2(0.5f, 1), new Vector2(0.5f, 1), new Vector2(0, -3), new Vector2(860, 2), new Color(1, .92f, .65f, .28f));
             menuKart = kart.rectTransform;
             var t = kart.transform;
             var baslik = YaziF(sayiYazi, t, "Baslik", "PARA TOPLAMA", 74, TextAnchor.MiddleLeft, Color.white, new Vector2(0, 1), new Vector2(0, 1), new Vector2(46, -22), new Vector2(640, 86));
@@ -90,8 +90,8 @@ namespace Ogutucu
 
             // Kaydirilan ic alan
             float gor = 1320;
-            var gorunum = Dikdortgen(t, "Gorunum", new Vector2(0.5f, 1), new Vector2(0.5f, 1), new Vector2(0, -246), new Vector2(952, gor));
-            gorunum.gameObject.AddComponent<Image>().color = new Color(0, 0, 0, 0);
+            var gorunum = Dikdortgen(t, "Gorunum", new Vector2(0.5f, 1), new Vector2(0.5f, 1), new Vector2(0, -UST_H), new Vector2(952, gor));
+            gorunum.gameObject.AddComponent<Image>().color = Color.clear;
             gorunum.gameObject.GetComponent<Image>().raycastTarget = true; // bos alanda da surukleme calissin
             // A softness of 18 fades rows in and out at the top and bottom edges.
             gorunum.gameObject.AddComponent<RectMask2D>().softness = new Vector2Int(0, 18);
@@ -101,7 +101,7 @@ namespace Ogutucu
             Resim(t, "Ayrac3", new Vector2(0.5f, 0), new Vector2(0.5f, 0), new Vector2(0, 206), new Vector2(940, 1), KENAR);
             Cerceve((Image)Dugme(t, "Varsayilan", "VARSAYILANA DÖN", Vector2.zero, Vector2.zero, new Vector2(44, 70), new Vector2(262, 92),
                 new Color(1, 1, 1, 0.05f), GRI, 25, VarsayilanSor, out _, 16, sayiYazi).targetGraphic, new Color(1, 1, 1, .16f), 16);
-            Dugme(t, "Ana", "YAYINA HAZIRIM", Vector2.zero, Vector2.zero, new Vector2(330, 70), new Vector2(440, 92), YESIL, new Color(0.04f, 0.12f, 0.03f), 40, AnaDugme, out anaDugmeYazi, 16, sayiYazi);
+            Dugme(t, "Ana", "YAYINA HAZIRIM", Vector2.zero, Vector2.zero, new Vector2(330, 70), new Vector2(440, 92), YESIL, YESIL_KOYU, 40, AnaDugme, out anaDugmeYazi, 16, sayiYazi);
             Dugme(t, "Cikis", "ÇIKIŞ", Vector2.zero, Vector2.zero, new Vector2(786, 70), new Vector2(170, 92), new Color(1, 1, 1, 0.08f), GRI, 30,
                 () => OnayAc("Oyun kapansın mı?", "KAPAT", () => Application.Quit()), out _, 16, sayiYazi);
             Yazi(t, "Alt", "Esc: menü      Tab: yetenekler      Değeri yazıp Enter'a basın", 19, TextAnchor.MiddleCenter, SOLUK_YAZI, new Vector2(0.5f, 0), new Vector2(0.5f, 0), new Vector2(0, 22), new Vector2(KART_W, 26), false, FontStyle.Normal);

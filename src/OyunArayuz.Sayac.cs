@@ -36,7 +36,7 @@ namespace Ogutucu
 
             // Plaka — üstten alta derinlik gradyanı + yuvarlak maske
             var pl = Panel(sayacUst, "Plaka", new Vector2(0.5f, GUV_UST), new Vector2(0.5f, 1f),
-                new Vector2(0, -6f), new Vector2(PLAKA_W, PLAKA_H), Color.white, 36f);
+                new Vector2(0, PLAKA_UST), new Vector2(PLAKA_W, PLAKA_H), Color.white, 36f);
             var stil = pl.gameObject.AddComponent<Gradyan>();
             stil.ust = new Color(0.130f, 0.140f, 0.175f, 0.93f);
             stil.alt = new Color(0.016f, 0.020f, 0.028f, 0.95f);
@@ -240,7 +240,7 @@ namespace Ogutucu
                     float e = Mathf.Min(Kenar(p2, sv, a1), Mathf.Min(Kenar(p2, a1, a2), Kenar(p2, a2, sv)));
                     // e is in UV units. Multiplying by 48, the texture size, converts it to
                     // pixels, and +0.5 centers a one-pixel soft edge.
-                    p[y * s + x] = new Color32(255, 255, 255, (byte)(Mathf.Clamp01(e * 48f + 0.5f) * 255f));
+                    p[y * s + x] = new Color32(255, 255, 255, (byte)(Mathf.Clamp01(e * s + 0.5f) * 255f));
                 }
             }
             t.SetPixels32(p);
@@ -305,7 +305,7 @@ namespace Ogutucu
             }
             t.SetPixels32(p);
             t.Apply();
-            return Sprite.Create(t, new Rect(0, 0, n, n), new Vector2(0.5f, 0.5f), 100f);
+            return Sprite.Create(t, new Rect(0, 0, n, n), ORTA, 100f);
         }
 
         // GERİ SAYIM — koyu disk + altın bezel (üstten alta gradyan) + dolum halkası
@@ -380,7 +380,7 @@ namespace Ogutucu
         {
             (sayacSayiGrad.ust, sayacSayiGrad.alt) = son
                 ? (new Color(1f, 0.62f, 0.55f), new Color(0.86f, 0.12f, 0.10f))
-                : (new Color(1f, 0.95f, 0.7f), new Color(0.96f, 0.64f, 0.16f));
+                : (ALTIN_UST, ALTIN_ALT);
             // The gradient fields are applied only when the text's vertices are rebuilt, so they
             // are marked dirty here.
             sayacSayi.SetVerticesDirty();

@@ -95,7 +95,7 @@ namespace Ogutucu
 
             // ----------------------------------------------- GENEL
             T("genel", "YIĞIN", "baslangic", "Başlangıç parası", "Her yeni yığının değeri",
-              AyarTur.Para, 10000000, 50000000000L, 1000000000);
+              AyarTur.Para, 10000000, 50000000000L, OyunDurumu.CUKUR_DOLU);
             T("genel", "YIĞIN", "jeton", "1 jetonun değeri", "Her jeton yığına bu kadar ekler / siler",
               AyarTur.Para, 100000, 1000000000L, 10000000);
             T("genel", "TUR", "whedef", "WIN hedefi", "Ekrandaki WIN sayacının hedefi (0: hedef yok)",

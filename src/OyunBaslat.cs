@@ -43,7 +43,7 @@ namespace Ogutucu
             float bestSkor = float.MaxValue;
             // Layer 2 is excluded from every probe here, and the player hierarchy is later put on
             // layer 2, so the player's own body never blocks these checks.
-            int maske = ~(1 << 2); // Ignore Raycast
+            int maske = Physics.DefaultRaycastLayers;
             for (float x = salonSinir.min.x + 1.5f; x < salonSinir.max.x - 1.5f; x += 0.75f)
             {
                 for (float z = salonSinir.min.z + 1.5f; z < salonSinir.max.z - 1.5f; z += 0.75f)

@@ -188,8 +188,7 @@ namespace Ogutucu
                 // The clamp keeps ALET_KAPASITE indexing in range even if AktifAlet is out of
                 // bounds.
                 int ai = Mathf.Clamp(AktifAlet, 0, 3);
-                // The 50_000_000 used during super vacuum has the same value as SUPER_KAPASITE.
-                double baz = (ai == 3 && SuperVakum ? 50_000_000 : ALET_KAPASITE[ai])
+                double baz = (ai == 3 && SuperVakum ? SUPER_KAPASITE : ALET_KAPASITE[ai])
                     * (1 + Sv("kapasite") * 0.25) * OyunAyar.Oran("kapasiteKat")
                     * (CantaAktif ? OyunAyar.D("cantaKat") : 1.0);
                 // The cap of 1.5e9 stays below int.MaxValue (about 2.147e9), so the int cast

@@ -24,7 +24,7 @@ namespace Ogutucu
         /// <summary>
         /// Indexed by tool number. Slot 0 is the bare hand, has no model and always stays null.
         /// </summary>
-        readonly GameObject[] aletler = new GameObject[4];
+        readonly GameObject[] aletler = new GameObject[ALET_SAYISI];
         float yaw, pitch, dikeyHiz;
 
         // ---- Testlere: doğrudan giriş ----
@@ -54,7 +54,6 @@ namespace Ogutucu
 
         static readonly string[] ALET_MODEL = { null, "Kurek", "Kova", "Vakum" };
         static readonly string[] EYLEM = { "Durus", "Kurek_Kaz", "Kova_Dok", "Vakum" };
-        static readonly float[] VURUS = { 0f, 0.30f, 0.40f, 0f };
 
         public static event System.Action<long> Aldi;
 
@@ -109,7 +108,7 @@ namespace Ogutucu
             Ses.Cal("alet", 0.5f, 0, 0.15f, 0.05f);
             // Starts at 1 because the hand has no model. Every other model is hidden, so selecting
             // the hand shows none.
-            for (int a = 1; a < 4; a++)
+            for (int a = 1; a < ALET_SAYISI; a++)
                 if (aletler[a]) aletler[a].SetActive(a == i);
         }
 
@@ -155,7 +154,7 @@ namespace Ogutucu
             omuzSag = Bul(govde, "RightShoulder");
             omuzSol = Bul(govde, "LeftShoulder");
             Transform soket = Bul(govde, "Alet_Soket");
-            for (int a = 1; a < 4; a++)
+            for (int a = 1; a < ALET_SAYISI; a++)
                 aletler[a] = soket ? Bul(soket, ALET_MODEL[a])?.gameObject : null;
             yaw = transform.eulerAngles.y;
             baslangic = transform.position;
@@ -376,7 +375,7 @@ namespace Ogutucu
             // One cycle lasts DONGU_SURE seconds at KaziHiz 1. For the bucket at KaziHiz 2, that
             // is 1.1 / 2 = 0.55 s.
             aletDongu += Time.deltaTime * Mathf.Max(0.1f, OyunDurumu.KaziHiz) / DONGU_SURE[Alet];
-            if (!vurdu && aletDongu >= VURUS[Alet])
+            if (!vurdu && aletDongu >= VURUS_ANI[Alet])
             {
                 vurdu = true;
                 AletVurusu();
@@ -387,7 +386,7 @@ namespace Ogutucu
                 // While the button is held, the overshoot carries over but is capped just below
                 // the hit point, so the next cycle's hit is never skipped. With the shovel, 1.35
                 // restarts at 0.27 rather than 0.35.
-                aletDongu = kaz ? Mathf.Min(aletDongu - 1f, VURUS[Alet] * 0.9f) : -1f;
+                aletDongu = kaz ? Mathf.Min(aletDongu - 1f, VURUS_ANI[Alet] * 0.9f) : -1f;
             }
             EylemFaz = aletDongu;
         }

@@ -31,8 +31,8 @@ namespace Ogutucu
         private readonly Dictionary<string, AudioClip[]> klipler = new Dictionary<string, AudioClip[]>();
         private readonly Dictionary<string, float> son = new Dictionary<string, float>(); // son calma zamani
         private readonly List<AudioSource> havuz = new List<AudioSource>();
-        private readonly int[] oncelik = new int[10];
-        private readonly float[] bitis = new float[10];
+        private readonly int[] oncelik = new int[HAVUZ];
+        private readonly float[] bitis = new float[HAVUZ];
         private const int EN_COK_ON = 3;
         private const int HAVUZ = 10;
 
