@@ -67,7 +67,7 @@ namespace Ogutucu
             bool ilk = true;
             // Combined bounds of the non-null parts. merkez recentres the model so it spins about
             // its middle.
-            foreach (var m in parca) if ((bool)m) { if (ilk) { b = m.bounds; ilk = false; } else b.Encapsulate(m.bounds); }
+            foreach (var m in parca) if (m) { if (ilk) { b = m.bounds; ilk = false; } else b.Encapsulate(m.bounds); }
             merkez = b.center;
             // A copy, so the shared layer material is not recoloured. Textures are removed so the
             // tint alone gives the gold look. Each property is set only if the shader has it.
@@ -224,10 +224,9 @@ namespace Ogutucu
             // Cleared first so the same bonus cannot be taken twice.
             var = false;
             sonraki = Time.time + OyunAyar.F("altinAralik");
-            long bekle = OyunDurumu.Kalan;
             // Capacity times "altinKat", capped at what remains. For example, capacity 40, factor
             // 6 and 150 left gives 150. Widening to long first keeps the product from overflowing.
-            long m = System.Math.Min(bekle, (long)OyunDurumu.Kapasite * OyunAyar.I("altinKat"));   // alet-kapasite katsayısı
+            long m = System.Math.Min(OyunDurumu.Kalan, (long)OyunDurumu.Kapasite * OyunAyar.I("altinKat"));   // alet-kapasite katsayısı
             // With nothing left the bonus simply vanishes, with no effect or sound.
             if (m <= 0) return;
             int kat = yigin.KatmanAt(konum.y);    // alınan noktanın katmanı

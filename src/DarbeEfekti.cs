@@ -188,8 +188,7 @@ namespace Ogutucu
                 }
                 // Exponential drag scaled by dt keeps the slowdown independent of frame rate; at
                 // dt = 1/60 speed keeps about 91% per frame.
-                float s = Mathf.Exp(-dt * 5.5f);
-                q.v *= s;
+                q.v *= Mathf.Exp(-dt * 5.5f);
                 q.v.y += 0.5f * dt;
                 q.p += q.v * dt;
                 q.don += q.donHiz * dt;
@@ -219,8 +218,7 @@ namespace Ogutucu
                 // life.
                 float sm = genislik * (1 - 0.85f * Gecis(0.55f, 1, t));
                 // Fades in over the first 5% of life so puffs do not pop in at full opacity.
-                float el = Mathf.Clamp01(t / 0.05f);
-                float alf = q.alfa * el * (1 - Gecis(0.8f, 1, t));
+                float alf = q.alfa * Mathf.Clamp01(t / 0.05f) * (1 - Gecis(0.8f, 1, t));
                 // Nearly invisible puffs add no quad, so the mesh only holds visible ones.
                 if (alf <= 0.003f) continue;
                 float a = q.don * Mathf.Deg2Rad;

@@ -374,9 +374,8 @@ namespace Ogutucu
 
 		public Vector3 IzgaraHedef()
 		{
-			var tep = izMerkez;
 			var d = Random.insideUnitCircle * 0.75f;
-			return tep + new Vector3(d.x, 0.3f, d.y);
+			return izMerkez + new Vector3(d.x, 0.3f, d.y);
 		}
 
 		public bool IzgarayaYaprak(Vector3 p)
@@ -688,10 +687,10 @@ namespace Ogutucu
 			var yanal = g.salYon * (g.genlik * g.frek * cs);
 			g.p += (g.v + yanal) * dt;
 			g.yaw += g.yawHiz * dt;
-			var egilme = Vector3.up; var ekleme = Vector3.Cross(Vector3.up, g.salYon);
+			var egikEksen = Vector3.Cross(Vector3.up, g.salYon);
 			// Rotation is rebuilt every frame from taban, yaw and sway tilt, so w has no effect in
 			// this fall.
-			g.q = Quaternion.AngleAxis(g.egik * cs, ekleme) * Quaternion.AngleAxis(g.yaw, egilme) * g.taban;
+			g.q = Quaternion.AngleAxis(g.egik * cs, egikEksen) * Quaternion.AngleAxis(g.yaw, Vector3.up) * g.taban;
 			if (!Zemin(g.p, .3f, .33f + Mathf.Max(0f, -g.v.y) * dt, out var zr2, out var tur))
 				return;
 			// Hits more than 3 cm plus this frame's fall below the note are ignored.

@@ -57,8 +57,7 @@ namespace Ogutucu
                 var hedef = Quaternion.LookRotation(-ref0.position.normalized, ref1.position.normalized);
                 go.transform.rotation = Quaternion.Euler(0f, yaw, 0f) * Quaternion.Inverse(hedef);
             }
-            var p = eski.transform.position;
-            go.transform.position = new Vector3(p.x, p.y, p.z);
+            go.transform.position = eski.transform.position;
             // World pose is kept, so a scaled or rotated parent changes the local values instead
             // of moving the model.
             go.transform.SetParent(eski.transform, true);
@@ -341,7 +340,7 @@ namespace Ogutucu
             // LED şeridi: işliyorken yeşil-sarı-kırmızı hazne doluluğu kadar yanar, boşta bir ışık kayar.
             int n = led.Length;
             // Capacity is kept at least 1 so a capacity of 0 does not divide by zero.
-            float doluPay = Mathf.Clamp01(dep / Mathf.Max(1f, (float)OyunDurumu.Kapasite));
+            float doluPay = Mathf.Clamp01(dep / Mathf.Max(1f, OyunDurumu.Kapasite));
             // Example: fill 0.3 lights ceil(3.6) = 4 LEDs, and while processing at least one stays
             // lit even when the hopper is empty.
             int dolu = isliyor ? Mathf.Max(1, Mathf.CeilToInt(doluPay * n)) : 0;
@@ -393,7 +392,7 @@ namespace Ogutucu
                 // the real value.
                 if (ho < ekranDeger) ekranDeger = ho;
                 // The blend does not depend on frame rate: 1 − e^(−6dt) is about 0.095 at 60 fps.
-                ekranDeger = Mathf.Lerp((float)ekranDeger, ho, 1f - Mathf.Exp(-dt * 6f));
+                ekranDeger = Mathf.Lerp(ekranDeger, ho, 1f - Mathf.Exp(-dt * 6f));
                 if (ho - ekranDeger < 1f) ekranDeger = ho;
                 long g = (long)Math.Round(ekranDeger);
                 // While locked, the text is rewritten every frame.

@@ -17,7 +17,7 @@ namespace Ogutucu
                 HediyeGordu(o.HediyeAd, o.HediyeResim);
                 // Converting the Unity object to bool is false when the instance is null or
                 // destroyed.
-                if (OyunAyar.B("hediyeAcik") && (bool)HediyeEylem.Ornek)
+                if (OyunAyar.B("hediyeAcik") && HediyeEylem.Ornek)
                 {
                     // In test mode the event's own action, when present, overrides the
                     // gift-to-action mapping.
@@ -265,7 +265,7 @@ namespace Ogutucu
         {
             MiktarGuncelle();
             MenuGuncelle();
-            demoRozet.SetActive(!Reklam && (bool)bag && bag.Demo);
+            demoRozet.SetActive(!Reklam && bag && bag.Demo);
             // The toggle happens only when the active state disagrees with UstGizli.
             if (sayacUst.gameObject.activeSelf == UstGizli) { sayacUst.gameObject.SetActive(!UstGizli); wKutu.gameObject.SetActive(!UstGizli); }
             serit.gameObject.SetActive(!Reklam && Time.time < seritBitis && seritT.text.Length > 0);

@@ -203,8 +203,7 @@ namespace Ogutucu
             // case no blocker is made.
             if (oguSinir.size != Vector3.zero)
             {
-                GameObject engelGo = new GameObject("Ogutucu_Engel");
-                engel = engelGo.AddComponent<BoxCollider>();
+                engel = new GameObject("Ogutucu_Engel").AddComponent<BoxCollider>();
                 engel.transform.position = oguSinir.center;
                 // Adds 0.1 m on each side and 0.3 m above and below.
                 engel.size = oguSinir.size + new Vector3(0.2f, 0.6f, 0.2f);
@@ -212,39 +211,28 @@ namespace Ogutucu
             Debug.Log($"KK: öğütücü {oguSinir.min}..{oguSinir.max}, boşaltma"
                       + $" {bosSinir.min}..{bosSinir.max}, ızgara "
                       + (fazla ? Sinir(fazla).center.ToString() : "yok"));
-            OyuncuKontrol ay = kok.AddComponent<OyuncuKontrol>();
-            ay.Kur(oyuncu.transform, cam, yigin, bosSinir);
+            OyuncuKontrol kontrol = kok.AddComponent<OyuncuKontrol>();
+            kontrol.Kur(oyuncu.transform, cam, yigin, bosSinir);
             ElGorunumu el = kok.AddComponent<ElGorunumu>();
-            el.Kur(ay, oyuncu.transform, yigin);
+            el.Kur(kontrol, oyuncu.transform, yigin);
             OyunArayuz ui = new GameObject("Oyun_Arayuz").AddComponent<OyunArayuz>();
             ui.gameObject.AddComponent<Olcum>();
             ui.gameObject.AddComponent<GorselKalite>();
-            ui.Kur(ay);
+            ui.Kur(kontrol);
             GameObject dron = GameObject.Find("Dron");
             Transform agiz = new GameObject("Ogutucu_Agiz").transform;
             agiz.position = new Vector3(bosSinir.center.x, bosSinir.max.y, bosSinir.center.z);
             if (dron && yigin)
             {
-                DronTasiyici d = dron.AddComponent<DronTasiyici>();
-                d.Kur(yigin, agiz);
+                dron.AddComponent<DronTasiyici>().Kur(yigin, agiz);
             }
-            GameObject dk = new GameObject("Dokulme");
-            Dokulme dk2 = dk.AddComponent<Dokulme>();
-            dk2.Kur(yigin, izgara, engel);
-            GameObject he = new GameObject("Hediye_Eylem");
-            HediyeEylem he2 = he.AddComponent<HediyeEylem>();
-            he2.Kur(yigin, ay);
-            GameObject vk = new GameObject("Vakum_Girdap");
-            VakumGirdap vg = vk.AddComponent<VakumGirdap>();
-            vg.Kur(ay, kok.GetComponent<ElGorunumu>(), yigin);
-            GameObject dr = new GameObject("Darbe_Efekti");
-            DarbeEfekti de = dr.AddComponent<DarbeEfekti>();
-            de.Kur(cam, yigin);
+            new GameObject("Dokulme").AddComponent<Dokulme>().Kur(yigin, izgara, engel);
+            new GameObject("Hediye_Eylem").AddComponent<HediyeEylem>().Kur(yigin, kontrol);
+            new GameObject("Vakum_Girdap").AddComponent<VakumGirdap>().Kur(kontrol, kok.GetComponent<ElGorunumu>(), yigin);
+            new GameObject("Darbe_Efekti").AddComponent<DarbeEfekti>().Kur(cam, yigin);
             if (yigin)
             {
-                GameObject as2 = new GameObject("Altin_Deste");
-                AltinDeste ad = as2.AddComponent<AltinDeste>();
-                ad.Kur(yigin, ay, cam);
+                new GameObject("Altin_Deste").AddComponent<AltinDeste>().Kur(yigin, kontrol, cam);
             }
             Ses.Kur();
         }

@@ -122,8 +122,8 @@ namespace Ogutucu
             Vector3 p = transform.position;
             // Horizontal distance from the player to the box, 0 anywhere inside it. For example, 3
             // m past max.x and 4 m before min.z gives 5.
-            float dx = Mathf.Max(new float[] { alan.min.x - p.x, 0f, p.x - alan.max.x });
-            float dz = Mathf.Max(new float[] { alan.min.z - p.z, 0f, p.z - alan.max.z });
+            float dx = Mathf.Max(alan.min.x - p.x, 0f, p.x - alan.max.x);
+            float dz = Mathf.Max(alan.min.z - p.z, 0f, p.z - alan.max.z);
             return Mathf.Sqrt(dx * dx + dz * dz);
         }
 

@@ -223,8 +223,7 @@ namespace ObneRex
 
                 // A cancelled loop (Kapat or a new Baglan) exits without raising Kapandi.
                 if (t.IsCancellationRequested) return;
-                int kk = kapanis; string nn = neden;
-                Kuyruga(() => Kapandi?.Invoke(kk, nn));
+                Kuyruga(() => Kapandi?.Invoke(kapanis, neden));
                 // 4001 ends the loop for good. Only a new Baglan starts it again.
                 if (kapanis == 4001) { Durdu = true; return; }
                 // 4002 waits a fixed 30 s, but the regular delay still doubles for the next
