@@ -21,16 +21,16 @@ namespace Ogutucu
                 {
                     // In test mode the event's own action, when present, overrides the
                     // gift-to-action mapping.
-                    string ylm = test && !string.IsNullOrEmpty(o.Aksiyon) ? o.Aksiyon : HediyeEslem.Bul(o.HediyeAd);
+                    string eylem = test && !string.IsNullOrEmpty(o.Aksiyon) ? o.Aksiyon : HediyeEslem.Bul(o.HediyeAd);
                     int adet = Mathf.Max(1, o.Adet), jeton = Mathf.Max(1, o.Jeton);
                     // The count is multiplied in long to avoid int overflow. A null action name
                     // means no action was resolved, so nothing is applied or shown, though
                     // HediyeGordu has already run.
-                    var ad_ = HediyeEylem.EylemAdi(ylm, (long)jeton * adet); if (ad_ == null) return;
-                    HediyeEylem.Ornek.Uygula(ylm, adet, ad, o.Kisi != null ? o.Kisi.Avatar : null, jeton);
-                    long miktar = HediyeEylem.Miktar(ylm, (long)jeton * adet);
+                    var eylemAdi = HediyeEylem.EylemAdi(eylem, (long)jeton * adet); if (eylemAdi == null) return;
+                    HediyeEylem.Ornek.Uygula(eylem, adet, ad, o.Kisi != null ? o.Kisi.Avatar : null, jeton);
+                    long miktar = HediyeEylem.Miktar(eylem, (long)jeton * adet);
                     // In Reklam mode the amount is passed as 0, so the notice shows no amount.
-                    HediyeBildir(ad, o.HediyeResim, adet, ad_, Reklam ? 0L : miktar);
+                    HediyeBildir(ad, o.HediyeResim, adet, eylemAdi, Reklam ? 0L : miktar);
                     if (miktar != 0 && !Reklam) MiktarUcur(ad, miktar);
                 }
             }
@@ -123,7 +123,7 @@ namespace Ogutucu
                 // was created.
                 t.rectTransform.anchoredPosition = new Vector2(0, yas < 0.02f ? hedefY : Mathf.Lerp(mevY, hedefY, Time.unscaledDeltaTime * 12f));
                 // Scale starts at 1.25 and settles to 1 over 0.25 s.
-                float arka = 1f + 0.25f * (1f - Mathf.Clamp01(yas / 0.25f)); t.rectTransform.localScale = new Vector3(arka, arka, 1);
+                float olcek = 1f + 0.25f * (1f - Mathf.Clamp01(yas / 0.25f)); t.rectTransform.localScale = new Vector3(olcek, olcek, 1);
             }
         }
 
@@ -135,32 +135,32 @@ namespace Ogutucu
             float h = 52f;
             var k = Panel(bildirimKok, "Bildirim", new Vector2(1, 0), new Vector2(1, 0), new Vector2(60, 0), new Vector2(300, h), CAM, 26, true);
 
-            float ad0 = 16f;
-            var txtAd = Yazi(k.transform, "Ad", "@" + Kisalt(ad, 16), 22, TextAnchor.MiddleLeft, Color.white, new Vector2(0, 0.5f), new Vector2(0, 0.5f), new Vector2(ad0, 0), new Vector2(260, 40), false, FontStyle.Bold);
-            ad0 += txtAd.preferredWidth + 10f;
+            float x = 16f;
+            var txtAd = Yazi(k.transform, "Ad", "@" + Kisalt(ad, 16), 22, TextAnchor.MiddleLeft, Color.white, new Vector2(0, 0.5f), new Vector2(0, 0.5f), new Vector2(x, 0), new Vector2(260, 40), false, FontStyle.Bold);
+            x += txtAd.preferredWidth + 10f;
 
-            var img = Dikdortgen(Panel(k.transform, "Resim", new Vector2(0, 0.5f), new Vector2(0, 0.5f), new Vector2(ad0, 0), new Vector2(40, 40), new Color(1, 1, 1, 0.10f), 20).transform,
+            var img = Dikdortgen(Panel(k.transform, "Resim", new Vector2(0, 0.5f), new Vector2(0, 0.5f), new Vector2(x, 0), new Vector2(40, 40), new Color(1, 1, 1, 0.10f), 20).transform,
                 "Foto", ORTA, ORTA, Vector2.zero, new Vector2(40, 40)).gameObject.AddComponent<RawImage>();
             img.raycastTarget = false; img.color = new Color(1, 1, 1, 0);
             ResimYukle(resimUrl, img);
-            ad0 += 46;
+            x += 46;
 
-            var txtAdet = Yazi(k.transform, "Adet", "×" + Mathf.Max(1, adet), 22, TextAnchor.MiddleLeft, ALTIN, new Vector2(0, 0.5f), new Vector2(0, 0.5f), new Vector2(ad0, 0), new Vector2(80, 40), false, FontStyle.Bold);
-            ad0 += txtAdet.preferredWidth + 8f;
+            var txtAdet = Yazi(k.transform, "Adet", "×" + Mathf.Max(1, adet), 22, TextAnchor.MiddleLeft, ALTIN, new Vector2(0, 0.5f), new Vector2(0, 0.5f), new Vector2(x, 0), new Vector2(80, 40), false, FontStyle.Bold);
+            x += txtAdet.preferredWidth + 8f;
 
-            var txtAksiyon = Yazi(k.transform, "Eylem", "→ " + eylem, 22, TextAnchor.MiddleLeft, YESIL, new Vector2(0, 0.5f), new Vector2(0, 0.5f), new Vector2(ad0, 0), new Vector2(300, 40), false, FontStyle.Bold);
-            ad0 += txtAksiyon.preferredWidth + 18f;
+            var txtAksiyon = Yazi(k.transform, "Eylem", "→ " + eylem, 22, TextAnchor.MiddleLeft, YESIL, new Vector2(0, 0.5f), new Vector2(0, 0.5f), new Vector2(x, 0), new Vector2(300, 40), false, FontStyle.Bold);
+            x += txtAksiyon.preferredWidth + 18f;
 
             if (miktar != 0)
             {
                 var m = Yazi(k.transform, "Miktar", MiktarYazi(miktar), 22, TextAnchor.MiddleLeft,
                     miktar < 0 ? new Color(1f, 0.42f, 0.36f) : YESIL_ACIK,
-                    new Vector2(0, 0.5f), new Vector2(0, 0.5f), new Vector2(ad0 - 8f, 0), new Vector2(200, 40), false, FontStyle.Bold);
-                ad0 += m.preferredWidth + 10f;
+                    new Vector2(0, 0.5f), new Vector2(0, 0.5f), new Vector2(x - 8f, 0), new Vector2(200, 40), false, FontStyle.Bold);
+                x += m.preferredWidth + 10f;
             }
             // The panel width equals the running x, so the background fits whatever texts were
             // added.
-            k.rectTransform.sizeDelta = new Vector2(ad0, h);
+            k.rectTransform.sizeDelta = new Vector2(x, h);
             var cg = k.gameObject.AddComponent<CanvasGroup>(); cg.alpha = 0;
             // A notice lasts 4.5 s, while its count text is cleared after 2.5 s.
             bildirim.Add((k.rectTransform, cg, Time.time + 4.5f, 4.5f));

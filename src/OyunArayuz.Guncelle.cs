@@ -56,9 +56,9 @@ namespace Ogutucu
             // bar never exceeds YUK_W.
             float oran = kap > 0 ? Mathf.Clamp01((float)yukSimdi / kap) : 0;
             bool doluSimdi = oran >= 1f;
-            var dz = yukDolgu.rectTransform;
-            dz.sizeDelta = new Vector2(Mathf.Lerp(dz.sizeDelta.x, YUK_W * oran, Time.unscaledDeltaTime * 12f), 30f);
-            float gen = dz.sizeDelta.x;
+            var dolgu = yukDolgu.rectTransform;
+            dolgu.sizeDelta = new Vector2(Mathf.Lerp(dolgu.sizeDelta.x, YUK_W * oran, Time.unscaledDeltaTime * 12f), 30f);
+            float gen = dolgu.sizeDelta.x;
             // The shine sweeps between 18 px insets, so it is hidden while the fill is too short
             // to hold it.
             if (gen > 34) // dolan kısmın üstünde tek bir ışık şeridi soldan sağa geziyor
@@ -96,9 +96,9 @@ namespace Ogutucu
             sonYuk = yukSimdi; Sondur(yukKutu);
             yukParla = Mathf.MoveTowards(yukParla, 0, Time.unscaledDeltaTime * 2.5f);
 
-            var fareBas = Mouse.current;
+            var fare = Mouse.current;
             // Trying to vacuum with a full bag keeps the shake alive at 0.22 or more.
-            if (doluSimdi && !superSimdi && fareBas != null && fareBas.leftButton.isPressed && !pencere.activeSelf && !MenuAcik)
+            if (doluSimdi && !superSimdi && fare != null && fare.leftButton.isPressed && !pencere.activeSelf && !MenuAcik)
                 yukSars = Mathf.Max(yukSars, 0.22f);
             if (yukKutu)
             {
@@ -181,12 +181,12 @@ namespace Ogutucu
         private int afisKare = -1;
 
         private int sonW = -1, sonWH = -1;
-        private readonly List<(Text t, float hedef)> adetler = new List<(Text, float)>();
+        private readonly List<(Text t, float bitis)> adetler = new List<(Text, float)>();
 
         private readonly Dictionary<string, string> hediyeResim = new Dictionary<string, string>();
         private readonly List<string> hediyeAdlari = new List<string>();
         private readonly HashSet<string> katilan = new HashSet<string>();
-        private readonly List<(Text t, float hedef)> ucanMiktar = new List<(Text, float)>();
+        private readonly List<(Text t, float bas)> ucanMiktar = new List<(Text, float)>();
         private float ucanHalka = 1;
         private int menuAcilisKare = -1;
         private readonly List<EtkiHap> etkiler = new List<EtkiHap>();

@@ -36,15 +36,15 @@ namespace Ogutucu
             KatmanKapat();
             // The dim backdrop covers the whole card and takes raycasts, so a click outside the
             // window closes the layer.
-            Image st = Panel(menuKart, "Katman", ORTA, ORTA, Vector2.zero, new Vector2(KART_W, KART_H), new Color(0, 0, 0, 0.62f), 30);
-            st.raycastTarget = true;
-            katman = st.rectTransform;
-            Button perde = st.gameObject.AddComponent<Button>();
+            Image karartma = Panel(menuKart, "Katman", ORTA, ORTA, Vector2.zero, new Vector2(KART_W, KART_H), new Color(0, 0, 0, 0.62f), 30);
+            karartma.raycastTarget = true;
+            katman = karartma.rectTransform;
+            Button perde = karartma.gameObject.AddComponent<Button>();
             perde.transition = Selectable.Transition.None;
             perde.navigation = new Navigation { mode = Navigation.Mode.None };
             perde.onClick.AddListener(KatmanKapat);
 
-            Image kutu = Panel(st.transform, "Pencere", ORTA, ORTA, Vector2.zero, new Vector2(w, h), Color.white, 24);
+            Image kutu = Panel(karartma.transform, "Pencere", ORTA, ORTA, Vector2.zero, new Vector2(w, h), Color.white, 24);
             Gradyan gr = kutu.gameObject.AddComponent<Gradyan>();
             gr.ust = new Color(0.115f, 0.125f, 0.16f);
             gr.alt = new Color(0.045f, 0.05f, 0.065f);
@@ -107,8 +107,8 @@ namespace Ogutucu
             int n = t.secenek.Length;
             // 120 for the header, 66 per option and 30 padding, e.g. 5 options give 480. The cap
             // is 1660, and beyond that the list scrolls.
-            float isi = 120 + n * 66 + 30;
-            RectTransform k = KatmanKur(t.ad, null, 640, Mathf.Min(isi, 1660));
+            float yukseklik = 120 + n * 66 + 30;
+            RectTransform k = KatmanKur(t.ad, null, 640, Mathf.Min(yukseklik, 1660));
 
             RectTransform kap = Dikdortgen(k, "Gorunum", new Vector2(0.5f, 1), new Vector2(0.5f, 1), new Vector2(0, -104), new Vector2(600, k.sizeDelta.y - 124));
             // A transparent Image lets drags on empty parts of the viewport reach the scroll
@@ -398,10 +398,10 @@ namespace Ogutucu
                 menuKart.localScale = Vector3.one * f;
             if (bag)
             {
-                string sade = bag.Demo ? "DEMO · sahte izleyiciler"
+                string durum = bag.Demo ? "DEMO · sahte izleyiciler"
                     : (bag.Lisans != null ? "Kod geçerli · " + KKJson.Str(bag.Lisans, "kullanici", "") : "Bağlanıyor…");
-                if (!bag.Demo && bag.SonDurum != null && !string.IsNullOrEmpty(bag.SonDurum.Metin)) sade += "   ·   " + bag.SonDurum.Metin;
-                Ata(menuDurum, sade);
+                if (!bag.Demo && bag.SonDurum != null && !string.IsNullOrEmpty(bag.SonDurum.Metin)) durum += "   ·   " + bag.SonDurum.Metin;
+                Ata(menuDurum, durum);
             }
 
             int idx = 0;

@@ -123,13 +123,13 @@ namespace Ogutucu
             // Clamped means the content never overscrolls past either end.
             sr.movementType = ScrollRect.MovementType.Clamped; sr.scrollSensitivity = 26;
             sr.inertia = true; sr.decelerationRate = 0.08f;
-            var isk = Panel(cubukEbeveyn, "Kaydirma", Vector2.one, Vector2.one, cubukYer, new Vector2(10, cubukBoy), new Color(1, 1, 1, 0.05f), 5, false);
-            isk.raycastTarget = true;
-            var alan = Dikdortgen(isk.transform, "Alan", ORTA, ORTA, Vector2.zero, Vector2.zero);
+            var cubuk = Panel(cubukEbeveyn, "Kaydirma", Vector2.one, Vector2.one, cubukYer, new Vector2(10, cubukBoy), new Color(1, 1, 1, 0.05f), 5, false);
+            cubuk.raycastTarget = true;
+            var alan = Dikdortgen(cubuk.transform, "Alan", ORTA, ORTA, Vector2.zero, Vector2.zero);
             Doldur(alan, 0);
             var el = Panel(alan, "Tutamak", ORTA, ORTA, Vector2.zero, Vector2.zero, new Color(1, 1, 1, 0.3f), 5, false);
             el.raycastTarget = true;
-            var sb = isk.gameObject.AddComponent<Scrollbar>();
+            var sb = cubuk.gameObject.AddComponent<Scrollbar>();
             // BottomToTop matches a vertical ScrollRect, where 1 is the top.
             sb.handleRect = el.rectTransform; sb.targetGraphic = el; sb.direction = Scrollbar.Direction.BottomToTop;
             sb.navigation = new Navigation { mode = Navigation.Mode.None };

@@ -173,16 +173,16 @@ namespace Ogutucu
             Sondur(plaka);
 
             // Sürekli parıltı: 7 sn'de bir 1.2 sn süren geçiş
-            float cz = (Time.time - plakaParlama) / 1.2f;
+            float gecis = (Time.time - plakaParlama) / 1.2f;
             if (Time.time - plakaParlama > 7f)
             {
                 plakaParlama = Time.time;
-                cz = 0f;
+                gecis = 0f;
             }
             // The ends lie 180 beyond each half-width, so the 170-wide tilted stripe enters and
             // leaves fully outside the plate. The plate's Mask hides it there.
             plakaParilti.anchoredPosition = new Vector2(
-                Mathf.Lerp(-(PLAKA_W * 0.5f + 180f), PLAKA_W * 0.5f + 180f, Mathf.SmoothStep(0f, 1f, Mathf.Clamp01(cz))), 0f);
+                Mathf.Lerp(-(PLAKA_W * 0.5f + 180f), PLAKA_W * 0.5f + 180f, Mathf.SmoothStep(0f, 1f, Mathf.Clamp01(gecis))), 0f);
         }
 
         /// <summary>Yumuşak ışık diski sprite'ı (merkezden kenara sönen).</summary>

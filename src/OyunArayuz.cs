@@ -19,7 +19,7 @@ namespace Ogutucu
         Image afisIsik, afisIsin, afisCizgiSol, afisCizgiSag;
         float afisIsinA;
         int afisPirSayi;
-        Color afisUst, afisAlt0, afisIsikRenk;
+        Color afisUstRenk, afisAltRenk, afisIsikRenk;
 
         static Sprite isinSprite, pirSprite;
 
@@ -256,32 +256,32 @@ namespace Ogutucu
             switch (ton)
             {
                 case AfisTon.Yesil:
-                    afisUst = new Color(0.94f, 1.00f, 0.82f);
-                    afisAlt0 = new Color(0.40f, 0.93f, 0.30f);
+                    afisUstRenk = new Color(0.94f, 1.00f, 0.82f);
+                    afisAltRenk = new Color(0.40f, 0.93f, 0.30f);
                     kenar = new Color(0.01f, 0.15f, 0.04f);
                     afisIsikRenk = new Color(0.42f, 1.00f, 0.38f);
                     break;
                 case AfisTon.Kirmizi:
-                    afisUst = new Color(1.00f, 0.94f, 0.80f);
-                    afisAlt0 = new Color(1.00f, 0.40f, 0.24f);
+                    afisUstRenk = new Color(1.00f, 0.94f, 0.80f);
+                    afisAltRenk = new Color(1.00f, 0.40f, 0.24f);
                     kenar = new Color(0.17f, 0.02f, 0.02f);
                     afisIsikRenk = new Color(1.00f, 0.36f, 0.24f);
                     break;
                 case AfisTon.Mavi:
-                    afisUst = new Color(0.90f, 1.00f, 1.00f);
-                    afisAlt0 = new Color(0.32f, 0.82f, 1.00f);
+                    afisUstRenk = new Color(0.90f, 1.00f, 1.00f);
+                    afisAltRenk = new Color(0.32f, 0.82f, 1.00f);
                     kenar = new Color(0.02f, 0.14f, 0.30f);
                     afisIsikRenk = new Color(0.36f, 0.85f, 1.00f);
                     break;
                 case AfisTon.Beyaz:
-                    afisUst = Color.white;
-                    afisAlt0 = new Color(0.78f, 0.85f, 0.95f);
+                    afisUstRenk = Color.white;
+                    afisAltRenk = new Color(0.78f, 0.85f, 0.95f);
                     kenar = new Color(0.07f, 0.09f, 0.15f);
                     afisIsikRenk = new Color(0.70f, 0.80f, 1.00f);
                     break;
                 default:
-                    afisUst = new Color(1.00f, 0.97f, 0.80f);
-                    afisAlt0 = new Color(0.98f, 0.62f, 0.12f);
+                    afisUstRenk = new Color(1.00f, 0.97f, 0.80f);
+                    afisAltRenk = new Color(0.98f, 0.62f, 0.12f);
                     kenar = new Color(0.30f, 0.14f, 0.02f);
                     afisIsikRenk = new Color(1.00f, 0.74f, 0.24f);
                     break;
@@ -401,14 +401,14 @@ namespace Ogutucu
             if (t < 0.5f)
             {
                 float l = Mathf.Clamp01((t - 0.06f) / 0.34f);
-                afisGrad.ust = Color.Lerp(Color.white, afisUst, l);
-                afisGrad.alt = Color.Lerp(Color.white, afisAlt0, l);
+                afisGrad.ust = Color.Lerp(Color.white, afisUstRenk, l);
+                afisGrad.alt = Color.Lerp(Color.white, afisAltRenk, l);
                 afisBaslik.SetVerticesDirty();
             }
-            else if (afisGrad.alt != afisAlt0)
+            else if (afisGrad.alt != afisAltRenk)
             {
-                afisGrad.ust = afisUst;
-                afisGrad.alt = afisAlt0;
+                afisGrad.ust = afisUstRenk;
+                afisGrad.alt = afisAltRenk;
                 afisBaslik.SetVerticesDirty();
             }
 
@@ -419,7 +419,7 @@ namespace Ogutucu
             afisIsin.rectTransform.localScale = Vector3.one * olcek * Mathf.Lerp(0.6f, 1f, Mathf.Clamp01(t / 0.45f));
             afisIsin.rectTransform.localRotation = Quaternion.Euler(0f, 0f, -16f * t);
 
-            Color orta = Color.Lerp(afisUst, afisAlt0, 0.5f);
+            Color orta = Color.Lerp(afisUstRenk, afisAltRenk, 0.5f);
             Color cizgi = new Color(orta.r, orta.g, orta.b, 0.85f);
             afisCizgiSol.color = cizgi;
             afisCizgiSag.color = cizgi;
