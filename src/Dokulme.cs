@@ -109,17 +109,17 @@ namespace Ogutucu
 				d.y = 0f;
 				d.Normalize();
 				// Rays span from 4 m above to 2 m below the grill top; the highest belt hit wins.
-				foreach (var hh in Physics.RaycastAll(izMerkez + Vector3.up * 4f, Vector3.down,
+				foreach (var isabet in Physics.RaycastAll(izMerkez + Vector3.up * 4f, Vector3.down,
 					6f, maske, QueryTriggerInteraction.Ignore))
 				{
-					if (Tur(hh.collider) != 2) continue;
-					if (!bantVar || hh.point.y > bantBas.y)
+					if (Tur(isabet.collider) != 2) continue;
+					if (!bantVar || isabet.point.y > bantBas.y)
 					{
 						bantVar = true;
-						bantNormal = hh.normal;
-						bantYon = Vector3.ProjectOnPlane(d, hh.normal).normalized;
+						bantNormal = isabet.normal;
+						bantYon = Vector3.ProjectOnPlane(d, isabet.normal).normalized;
 						bantYan = Vector3.Cross(Vector3.up, d).normalized;
-						bantBas = hh.point - bantYon * 0.3f;
+						bantBas = isabet.point - bantYon * 0.3f;
 					}
 				}
 			}
@@ -164,8 +164,8 @@ namespace Ogutucu
 			// looked up again.
 			bilgiler[id] = null;            // bos da olsa saklanir, bulunamayan her govdede
 			if (!yigin || yigin.katman == null || k < 0 || k >= yigin.katman.Length) return null; // yeniden aranmaz
-			var w = yigin.katman[k].cesit[c];
-			if (w == null || w.parca == null || w.malzeme == null
+			var cs = yigin.katman[k].cesit[c];
+			if (cs == null || cs.parca == null || cs.malzeme == null
 				|| !yigin.Kalip(k, c, out var kalip)) return null;
 			var olc = new Vector3(((Vector3)kalip.GetColumn(0)).magnitude,
 				((Vector3)kalip.GetColumn(1)).magnitude, ((Vector3)kalip.GetColumn(2)).magnitude);
@@ -174,7 +174,7 @@ namespace Ogutucu
 			if (kalip.determinant < 0f) olc.z = -olc.z;
 			var e = new Bounds();
 			bool ilk = true;
-			foreach (var g in w.parca) if (g)
+			foreach (var g in cs.parca) if (g)
 				{
 					if (ilk) { e = g.bounds; ilk = false; }
 					else e.Encapsulate(g.bounds);
@@ -188,11 +188,11 @@ namespace Ogutucu
 				Mathf.Abs(e.size.z * olc.z)) * 0.5f;
 			// Index of the smallest half extent; ties go to x, then y.
 			b.ince = b.yari.x <= b.yari.y && b.yari.x <= b.yari.z ? 0 : b.yari.y <= b.yari.z ? 1 : 2;
-			b.parca = w.parca;
-			b.malz = new Material[w.malzeme.Length];
-			for (int i = 0; i < w.malzeme.Length; i++)
+			b.parca = cs.parca;
+			b.malz = new Material[cs.malzeme.Length];
+			for (int i = 0; i < cs.malzeme.Length; i++)
 			{
-				var m = w.malzeme[i];
+				var m = cs.malzeme[i];
 				if (!m) continue;
 				if (!esMalz.TryGetValue(m, out var em))     // gorseli takip et (renk/doku ayni kalir)
 				{
@@ -296,27 +296,27 @@ namespace Ogutucu
 				0 => 3,
 				_ => 2,
 			};
-			float dr = r * 0.85f;
-			float eksen = Mathf.Max(r * 1.6f, 1f);
-			float amp = Mathf.Max(r * 2.3f, 1.6f);
-			float tus = Mathf.Max(r * 3f, 2.2f);
-			float sure = Time.time;
-			KopanKaydir(nokta, yigin.Kopar(nokta, dr, eksen, orta));
+			float halka0 = r * 0.85f;
+			float halka1 = Mathf.Max(r * 1.6f, 1f);
+			float halka2 = Mathf.Max(r * 2.3f, 1.6f);
+			float halka3 = Mathf.Max(r * 3f, 2.2f);
+			float simdi = Time.time;
+			KopanKaydir(nokta, yigin.Kopar(nokta, halka0, halka1, orta));
 			if (alet == 1 || alet == 2 || alet == 0)      // gecikmeli dalgalar
 			{
-				// Second ring from eksen to amp after 0.16 s, third from amp to tus after 0.34 s.
+				// Second ring from halka1 to halka2 after 0.16 s, third from halka2 to halka3 after 0.34 s.
 				// With alet 2, orta is 9, so 6 and then 4 pieces.
-				dalgalar.Add(new Dalga { t = sure + 0.16f, nokta = nokta, r0 = eksen, r1 = amp, n = Mathf.Max(1, orta * 2 / 3) });
-				if (alet != 0) dalgalar.Add(new Dalga { t = sure + 0.34f, nokta = nokta, r0 = amp, r1 = tus, n = Mathf.Max(1, orta / 2) });
+				dalgalar.Add(new Dalga { t = simdi + 0.16f, nokta = nokta, r0 = halka1, r1 = halka2, n = Mathf.Max(1, orta * 2 / 3) });
+				if (alet != 0) dalgalar.Add(new Dalga { t = simdi + 0.34f, nokta = nokta, r0 = halka2, r1 = halka3, n = Mathf.Max(1, orta / 2) });
 			}
 			// Integer Random.Range excludes the upper bound, so 1 to 3 notes.
 			int adet = alet == 3 ? 0 : alet == 0 ? (Random.value < 0.4f ? 1 : 0) : Random.Range(1, 4);
-			int qk = yigin.KatmanAt(nokta.y);
+			int katman = yigin.KatmanAt(nokta.y);
 			for (int i = 0; i < adet; i++)
 				Yaprak(nokta + Vector3.up * Random.Range(0.6f, 1.1f)
 						+ Random.insideUnitSphere * 0.25f,
 					new Vector3(Random.Range(-0.6f, 0.6f), Random.Range(0.3f, 1.2f), Random.Range(-0.6f, 0.6f)),
-					qk);
+					katman);
 		}
 
 		private void KopanKaydir(Vector3 nokta, List<(Matrix4x4 m, int k, int c)> kopan)
@@ -340,13 +340,13 @@ namespace Ogutucu
 
 		// -------------------------------------------------------------- izgara
 
-		public bool IzgarayaAt(Matrix4x4 m, int k, int c, float sure)
+		public bool IzgarayaAt(Matrix4x4 m, int k, int c, float yukseklik)
 		{
 			var b = Al(k, c);
 			if (b == null) return false;
 			Ayristir(m, b, out var p, out var q, out float sc);
 			var hdf = IzgaraHedef();
-			var v = AtisHizi(p, hdf, sure);
+			var v = AtisHizi(p, hdf, yukseklik);
 			// atilan zaten ucuyor, silinmesin
 			if (!Deste(m, k, c, v, Random.onUnitSphere * Random.Range(4f, 9f), false, true)) return false;
 			var g = govdeler[govdeler.Count - 1];
@@ -358,12 +358,12 @@ namespace Ogutucu
 		}
 
 		// Parabolun tepesi en az tepeY; yercekimi G * ATIS_G.
-		private Vector3 AtisHizi(Vector3 p, Vector3 hedef, float cesit)
+		private Vector3 AtisHizi(Vector3 p, Vector3 hedef, float yukseklik)
 		{
 			float g = G * ATIS_G;
 			// The apex is at least tepeY and 0.8 above the higher end; the third argument adds up
 			// to 0.9 more between 0.5 and 1.5.
-			var tepe = Mathf.Max(tepeY, Mathf.Max(p.y, hedef.y) + 0.8f) + Mathf.Clamp01(cesit - 0.5f) * 0.9f;
+			var tepe = Mathf.Max(tepeY, Mathf.Max(p.y, hedef.y) + 0.8f) + Mathf.Clamp01(yukseklik - 0.5f) * 0.9f;
 			// With G * ATIS_G = 21.58, start and target at y 0 and apex 2: v = 9.29 up, rise 0.43
 			// s, fall 0.43 s, t = 0.86 s, so a target 2 m away needs 2.32 m/s horizontally.
 			float v = Mathf.Sqrt(2f * g * (tepe - p.y));
@@ -723,18 +723,18 @@ namespace Ogutucu
 		private void Ciz()
 		{
 			// Cesit basina ornekli cizim
-			foreach (var llist in cizim.Values) llist.Clear();
+			foreach (var liste in cizim.Values) liste.Clear();
 			foreach (var g in govdeler)
 			{
 				int id = g.k * 4 + g.c;
 				var b = Al(g.k, g.c);
 				if (b == null) continue;
-				if (!cizim.TryGetValue(id, out var llist))
+				if (!cizim.TryGetValue(id, out var liste))
 				{
-					llist = new List<Matrix4x4>();
-					cizim[id] = llist;
+					liste = new List<Matrix4x4>();
+					cizim[id] = liste;
 				}
-				llist.Add(Matrix4x4.TRS(g.p, g.q, Vector3.one * g.s) * b.K);
+				liste.Add(Matrix4x4.TRS(g.p, g.q, Vector3.one * g.s) * b.K);
 			}
 			foreach (var kv in cizim)
 			{

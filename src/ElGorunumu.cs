@@ -111,8 +111,8 @@ namespace Ogutucu
         Transform solEl;
         Quaternion solElDinlenme;
         GameObject solModel;
-        Transform solBas1;
-        Transform solOrta1;
+        Transform solIsaret1;
+        Transform solSerce1;
         Transform sagIsaret1;
         Transform sagSerce1;
         SkinnedMeshRenderer smr;
@@ -329,10 +329,10 @@ namespace Ogutucu
             var son = ad[ad.Length - 1];
             if (ad.Contains("Thumb"))
                 return son == '2' ? 0.45f : son == '1' ? 0.25f : 0.55f;
-            float eksen = son == '2' ? 1.15f : son == '1' ? 0.85f : 0.85f;
+            float eklem = son == '2' ? 1.15f : son == '1' ? 0.85f : 0.85f;
             float konum = ad.Contains("Index") ? 0.90f : ad.Contains("Ring") ? 1.05f :
                           ad.Contains("Pinky") ? 1.12f : 1f;
-            return eksen * konum;
+            return eklem * konum;
         }
 
         // Ayrı kol modeli (Resources) varsa sağ ve sol kol ondan kurulur.
@@ -413,8 +413,8 @@ namespace Ogutucu
                 solEl = sol.elKemik;
                 solElDinlenme = solEl.localRotation;
                 solModel = sol.model;
-                solBas1 = Bul(solEl, "LeftHandIndex1");
-                solOrta1 = Bul(solEl, "LeftHandPinky1");
+                solIsaret1 = Bul(solEl, "LeftHandIndex1");
+                solSerce1 = Bul(solEl, "LeftHandPinky1");
             }
             yeniKol = true;
             // The separate arm model uses its own scale and curls its fingers about local x in the
@@ -1699,9 +1699,9 @@ namespace Ogutucu
             Quaternion onDon = Quaternion.AngleAxis(solBurgu, onYon) * Quaternion.FromToRotation(Vector3.up, onYon);
             solOn.rotation = kamDonus * onDon;
             solEl.localRotation = solElDinlenme * Quaternion.Euler(solBilek);
-            if (solBas1 && solOrta1 && solHizala > 0f)
+            if (solIsaret1 && solSerce1 && solHizala > 0f)
             {
-                Vector3 avuc = Vector3.ProjectOnPlane(SanalYon(solBas1.position - solOrta1.position), onYon);
+                Vector3 avuc = Vector3.ProjectOnPlane(SanalYon(solIsaret1.position - solSerce1.position), onYon);
                 Vector3 sap = Vector3.ProjectOnPlane(SanalDon(soket, alet == 1 ? Vector3.forward : Vector3.down), onYon);
                 if (avuc.sqrMagnitude > 1e-08f && sap.sqrMagnitude > 1e-06f)
                 {

@@ -539,10 +539,10 @@ namespace Ogutucu
             m.SetFloat("_Dolgu", KAT_DOLGU[kat] * (1f - 0.45f * superKaris));
         }
 
-        void Dogur(float dt, bool hedef)
+        void Dogur(float dt, bool hedefVar)
         {
-            float parcaHiz = hedef ? Mathf.Lerp(60f, 150f, superKaris) : 0f;
-            float tozHiz = Mathf.Lerp(hedef ? 20f : 8f, 100f, superKaris);
+            float parcaHiz = hedefVar ? Mathf.Lerp(60f, 150f, superKaris) : 0f;
+            float tozHiz = Mathf.Lerp(hedefVar ? 20f : 8f, 100f, superKaris);
             // Fractional accumulators spawn whole pieces at the given rate per second, whatever
             // the frame rate.
             dogumSayac += parcaHiz * dt;
@@ -589,7 +589,7 @@ namespace Ogutucu
             // that bursts out later.
             if (dogumSayac > 1f) dogumSayac = 0f;
             if (tozSayac > 1f) tozSayac = 0f;
-            if (!hedef) return;
+            if (!hedefVar) return;
 
             gosteriSayac += Mathf.Lerp(gosteriHiz.x, gosteriHiz.y, superKaris) * dt;
             while (gosteriSayac >= 1f)
