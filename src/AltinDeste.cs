@@ -56,8 +56,8 @@ namespace Ogutucu
         {
             Ornek = this;
             yigin = y; oyuncu = o; kam = k;
-            var kavi = Resources.Load<Shader>("Efekt/KKParcacik");
-            if (y == null || y.katman == null || y.katman.Length == 0 || y.katman[0].cesit[0] == null || kavi == null)
+            var golgelendirici = Resources.Load<Shader>("Efekt/KKParcacik");
+            if (y == null || y.katman == null || y.katman.Length == 0 || y.katman[0].cesit[0] == null || golgelendirici == null)
             { Debug.LogWarning("KK altın deste: kalıp / gölgelendirici yok"); enabled = false; return; }
             var cs = y.katman[0].cesit[0];
             if (cs.parca == null || cs.malzeme == null || cs.malzeme.Length == 0 ||
@@ -87,8 +87,8 @@ namespace Ogutucu
             }
             // Both queues are in the transparent range, and the ring (3009) draws before the
             // column (3010).
-            isikMalz = new Material(kavi) { name = "KK_AltinIsik", renderQueue = 3010 };
-            isikMalz.SetTexture("_MainTex", SutunDoku()); halkaMalz = new Material(kavi) { name = "KK_AltinHalka", renderQueue = 3009 };
+            isikMalz = new Material(golgelendirici) { name = "KK_AltinIsik", renderQueue = 3010 };
+            isikMalz.SetTexture("_MainTex", SutunDoku()); halkaMalz = new Material(golgelendirici) { name = "KK_AltinHalka", renderQueue = 3009 };
             halkaMalz.SetTexture("_MainTex", HalkaDoku());
             // Marked dynamic because both meshes are rebuilt every frame in LateUpdate.
             isikMesh = new Mesh { name = "KK_AltinIsik" }; isikMesh.MarkDynamic();
@@ -210,8 +210,8 @@ namespace Ogutucu
             if (oyuncu)
             {
                 Vector3 p = oyuncu.transform.position;
-                var dy = Vector2.Distance(new Vector2(p.x, p.z), new Vector2(konum.x, konum.z));
-                if (dy < alinmaR && Mathf.Abs(p.y - konum.y) < 2.2f) alindi = true;
+                var mesafe = Vector2.Distance(new Vector2(p.x, p.z), new Vector2(konum.x, konum.z));
+                if (mesafe < alinmaR && Mathf.Abs(p.y - konum.y) < 2.2f) alindi = true;
                 // ya da oyuncu az önce desteye kazdıysa
                 if (Time.time - OyuncuKontrol.SonKaziZaman < 0.2f && Vector3.Distance(OyuncuKontrol.SonKaziNokta, konum) < 1.5f) alindi = true;
                 if (oyuncu.CekimHedefVar && Vector3.Distance(oyuncu.CekimHedef, konum) < 1.8f) alindi = true;
@@ -279,8 +279,8 @@ namespace Ogutucu
                 isV[o + 2] = new Vector3(konum.x, isTop, konum.z) + yatPerp * yariGen[s];
                 isV[o + 3] = new Vector3(konum.x, isTop, konum.z) - yatPerp * yariGen[s];
                 var altR = new Color(1f, 0.86f, 0.4f, alfa[s] * nabizIsik * e);
-                var yanR = new Color(1f, 0.9f, 0.5f, 0f);
-                isC[o + 0] = altR; isC[o + 1] = altR; isC[o + 2] = yanR; isC[o + 3] = yanR;
+                var ustR = new Color(1f, 0.9f, 0.5f, 0f);
+                isC[o + 0] = altR; isC[o + 1] = altR; isC[o + 2] = ustR; isC[o + 3] = ustR;
                 isU[o + 0] = new Vector2(0, 0); isU[o + 1] = new Vector2(1, 0); isU[o + 2] = new Vector2(1, 1); isU[o + 3] = new Vector2(0, 1);
             }
             isikMesh.Clear();

@@ -79,7 +79,7 @@ namespace Ogutucu
             };
             Color32[] px = new Color32[N * N];
             // Üst üste binen beş daireden oluşan bir küme
-            (Vector2, float)[] gucler =
+            (Vector2, float)[] daireler =
                 {
                     (Vector2.zero, 0.56f),
                     (new Vector2(0.4f, 0.18f), 0.4f),
@@ -95,7 +95,7 @@ namespace Ogutucu
                     Vector2 p = new Vector2((x + 0.5f) / N * 2 - 1, (y + 0.5f) / N * 2 - 1);
                     float d = 9f;
                     // d is the signed distance to the union of the circles, negative inside.
-                    foreach ((Vector2 m, float g) in gucler) d = Mathf.Min(d, (p - m).magnitude - g);
+                    foreach ((Vector2 m, float g) in daireler) d = Mathf.Min(d, (p - m).magnitude - g);
                     // Kenar yumuşak geçişli
                     float mask = Mathf.Clamp01(0.5f - d / cizgi);
                     // Kenarlara doğru hafif koyulaşır
@@ -116,15 +116,15 @@ namespace Ogutucu
         {
             // Any other tool value produces no effect.
             if (alet != 1 && alet != 2) return;
-            bool kilic = alet == 2;
-            int n = kilic ? 10 : 8;
-            float boyTaban = kilic ? 0.1f : 0.085f;
-            float dcAyc = Random.Range(0f, Mathf.PI * 2);
+            bool kova = alet == 2;
+            int n = kova ? 10 : 8;
+            float boyTaban = kova ? 0.1f : 0.085f;
+            float basAci = Random.Range(0f, Mathf.PI * 2);
             // Once the 180 cap is reached, the remaining puffs of this hit are dropped.
             for (int i = 0; i < n && puflar.Count < EN_COK; i++)
             {
                 // Puflar çevreye eşit açılarla, biraz sapmayla dağılır
-                float a = dcAyc + (i + Random.Range(-0.3f, 0.3f)) / n * Mathf.PI * 2;
+                float a = basAci + (i + Random.Range(-0.3f, 0.3f)) / n * Mathf.PI * 2;
                 Vector3 d = new Vector3(Mathf.Cos(a), 0, Mathf.Sin(a));
                 puflar.Add(new Puf
                 {
@@ -140,7 +140,7 @@ namespace Ogutucu
                 });
             }
             // İkinci katman: ortadan yukarı yükselen daha iri puflar
-            int dn = kilic ? 4 : 3;
+            int dn = kova ? 4 : 3;
             for (int i = 0; i < dn && puflar.Count < EN_COK; i++)
             {
                 puflar.Add(new Puf
@@ -160,7 +160,7 @@ namespace Ogutucu
             if (Dokulme.Ornek && yigin)
             {
                 int kat = yigin.KatmanAt(nokta.y);
-                int yn = kilic ? 6 : 4;
+                int yn = kova ? 6 : 4;
                 for (int i = 0; i < yn; i++)
                 {
                     Vector2 d = Random.insideUnitCircle.normalized * Random.Range(0.6f, 1.5f);

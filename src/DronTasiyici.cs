@@ -79,11 +79,11 @@ namespace Ogutucu {
             if(yol.Count==0)return true;
             var hedef=yol.Peek();
             var yon=hedef-transform.position;
-            var y=new Vector3(yon.x,0,yon.z);
+            var yatay=new Vector3(yon.x,0,yon.z);
             // Turning is skipped when the horizontal distance is under 0.2, so vertical legs do
             // not spin. The result keeps the rest rotation captured in Kur.
-            if(y.sqrMagnitude>0.04f)
-                transform.rotation=Quaternion.Slerp(transform.rotation,Quaternion.LookRotation(y)*Quaternion.Inverse(Quaternion.LookRotation(Vector3.forward))*taban,Time.deltaTime*3);
+            if(yatay.sqrMagnitude>0.04f)
+                transform.rotation=Quaternion.Slerp(transform.rotation,Quaternion.LookRotation(yatay)*Quaternion.Inverse(Quaternion.LookRotation(Vector3.forward))*taban,Time.deltaTime*3);
             transform.position=Vector3.MoveTowards(transform.position,hedef,hiz*Time.deltaTime);
             // A waypoint counts as reached within 0.05.
             if((transform.position-hedef).sqrMagnitude<0.0025f)yol.Dequeue();
@@ -145,7 +145,7 @@ namespace Ogutucu {
             bool kazZamani=asama==2&&!gidiyor;
             // The beam fades in within 0.25 s and out within 0.4 s.
             isinGuc=Mathf.MoveTowards(isinGuc,kazZamani?1:0,dt*(kazZamani?4:2.5f));
-            var ucYerel=transform.position-Vector3.up*altOfset;
+            var ucYeri=transform.position-Vector3.up*altOfset;
             int ki=Mathf.Clamp(yigin.KatmanAt(kazNokta.y),0,yigin.katman.Length-1);
             if(kazZamani){
                 // The fractional counter keeps 9 pieces per second regardless of frame rate.
@@ -166,7 +166,7 @@ namespace Ogutucu {
                 if(p.t>=1){yukselen.RemoveAt(i);continue;}
                 yukselen[i]=p;
                 float t=p.t*p.t;
-                var y=Vector3.Lerp(p.p,ucYerel,t)+new Vector3(Mathf.Sin(p.t*9+i),0,Mathf.Cos(p.t*9+i))*0.12f*(1-t);
+                var y=Vector3.Lerp(p.p,ucYeri,t)+new Vector3(Mathf.Sin(p.t*9+i),0,Mathf.Cos(p.t*9+i))*0.12f*(1-t);
                 DesteCiz(p.k,y,p.r*Quaternion.Euler(0,p.t*400,0),Mathf.Lerp(0.8f,0.3f,t));
             }
             var egim=Quaternion.Euler(0,transform.eulerAngles.y,0);
@@ -174,7 +174,7 @@ namespace Ogutucu {
                 if(asama==3||asama==4){
                     if(!gidiyor)
                         for(int i=0;i<tasinan;i++)
-                            DesteCiz(yukKatman,ucYerel-Vector3.up*(0.12f+i*0.09f),egim*Quaternion.Euler(0,i*37,0),0.75f);
+                            DesteCiz(yukKatman,ucYeri-Vector3.up*(0.12f+i*0.09f),egim*Quaternion.Euler(0,i*37,0),0.75f);
                 }
             }
             // dokT is -1 when no drop is playing. A drop lasts 0.5 s and clears tasinan at its
@@ -193,21 +193,21 @@ namespace Ogutucu {
                     }
                 }
             }
-            if(isinGuc>0.01f&&isinMalz)IsinCiz(ucYerel,kazNokta);
+            if(isinGuc>0.01f&&isinMalz)IsinCiz(ucYeri,kazNokta);
         }
         void DesteCiz(int k,Vector3 p,Quaternion r,float o){
             k=Mathf.Clamp(k,0,yigin.katman.Length-1);
-            var parca=yigin.katman[k].cesit[0];
+            var cs=yigin.katman[k].cesit[0];
             Matrix4x4 kalip;
             // Drawing is skipped silently if the layer's first variant, its meshes, materials or
             // mold matrix are missing.
-            if(parca==null||parca.parca==null||parca.malzeme==null||!yigin.Kalip(k,0,out kalip))return;
+            if(cs==null||cs.parca==null||cs.malzeme==null||!yigin.Kalip(k,0,out kalip))return;
             var m=Matrix4x4.TRS(p,r,Vector3.one*o)*kalip;
-            for(int i=0;i<parca.parca.Length&&i<parca.malzeme.Length;i++)
-                if(parca.parca[i]&&parca.malzeme[i]){
-                    var rp=new RenderParams(parca.malzeme[i])
+            for(int i=0;i<cs.parca.Length&&i<cs.malzeme.Length;i++)
+                if(cs.parca[i]&&cs.malzeme[i]){
+                    var rp=new RenderParams(cs.malzeme[i])
                         {shadowCastingMode=ShadowCastingMode.Off,receiveShadows=true};
-                    Graphics.RenderMesh(ref rp,parca.parca[i],0,m);
+                    Graphics.RenderMesh(ref rp,cs.parca[i],0,m);
                 }
         }
         void IsinCiz(Vector3 ust,Vector3 alt){

@@ -327,8 +327,8 @@ namespace Ogutucu
             YiginCizici.KazSonuc sonuc = yigin.Kaz(n, .9f, .3f, 24);
             // The shown count is the dug count kept within 6..14, then cut to the room left under
             // EN_COK_UCAN. For example, 3 dug shows 6, and 20 dug shows 14.
-            int dkt = Mathf.Min(Mathf.Max(sonuc.deste, 6), 14, EN_COK_UCAN - ucanlar.Count);
-            for (int i = 0; i < dkt; i++)
+            int gosterilen = Mathf.Min(Mathf.Max(sonuc.deste, 6), 14, EN_COK_UCAN - ucanlar.Count);
+            for (int i = 0; i < gosterilen; i++)
             {
                 int dn = Random.Range(0, 3); Matrix4x4 k;
                 if (!yigin.Kalip(sonuc.katman, dn, out k) && !yigin.Kalip(0, dn, out k)) continue;
@@ -488,12 +488,12 @@ namespace Ogutucu
             OyunDurumu.GeriSayimAdim();
             HortumAdim();
             DolguYagmuru();
-            bool l = OyunDurumu.Kilitli;
+            bool kilitli = OyunDurumu.Kilitli;
             if (kilitIsik)
             {
-                kilitIsik.enabled = l;
+                kilitIsik.enabled = kilitli;
                 // Pulses between 6 and 12 while locked; |sin(5t)| repeats about every 0.63 s.
-                if (l) kilitIsik.intensity = 6 + 6 * Mathf.Abs(Mathf.Sin(Time.time * 5f));
+                if (kilitli) kilitIsik.intensity = 6 + 6 * Mathf.Abs(Mathf.Sin(Time.time * 5f));
             }
             // The lock light, vortex and fill rain run first, so they keep working with nothing in
             // flight.
@@ -509,8 +509,8 @@ namespace Ogutucu
                     // A sideways push perpendicular to the horizontal velocity makes the swirl.
                     // The small forward term keeps the direction non-zero when the velocity is
                     // purely vertical.
-                    Vector3 durma = Vector3.Cross(Vector3.up, new Vector3(u.v.x, 0, u.v.z).normalized + Vector3.forward * .01f);
-                    u.v += durma * 9f * dt + Vector3.up * 3f * dt;
+                    Vector3 yanItki = Vector3.Cross(Vector3.up, new Vector3(u.v.x, 0, u.v.z).normalized + Vector3.forward * .01f);
+                    u.v += yanItki * 9f * dt + Vector3.up * 3f * dt;
                     u.p += u.v * dt;
                     // Slerp from identity by dt applies about dt's share of dr each frame.
                     // Normalizing stops drift from the repeated multiplication.
@@ -533,8 +533,8 @@ namespace Ogutucu
                         // Above 150000 pile items the bundle just vanishes instead of being added.
                         if (yigin.Toplam < 150000)
                         {
-                            Quaternion vur = Quaternion.Euler(0, u.r.eulerAngles.y, 0) * Quaternion.Euler(Random.Range(-12f, 12f), 0, Random.Range(-12f, 12f));
-                            yigin.Birak(u.k, u.c, Matrix4x4.TRS(new Vector3(u.p.x, u.hedefY + .02f, u.p.z), vur, Vector3.one) * u.kalip);
+                            Quaternion egik = Quaternion.Euler(0, u.r.eulerAngles.y, 0) * Quaternion.Euler(Random.Range(-12f, 12f), 0, Random.Range(-12f, 12f));
+                            yigin.Birak(u.k, u.c, Matrix4x4.TRS(new Vector3(u.p.x, u.hedefY + .02f, u.p.z), egik, Vector3.one) * u.kalip);
                         }
                         ucanlar.RemoveAt(i); continue;
                     }
@@ -547,8 +547,8 @@ namespace Ogutucu
                     if (u.p.y <= u.hedefY)
                     {
                         // Yüzeye inen deste hafif eğik olarak yığına bırakılır.
-                        Quaternion vur = Quaternion.Euler(0, u.r.eulerAngles.y, 0) * Quaternion.Euler(Random.Range(-12f, 12f), 0, Random.Range(-12f, 12f));
-                        yigin.Birak(u.k, u.c, Matrix4x4.TRS(new Vector3(u.p.x, u.hedefY, u.p.z), vur, Vector3.one) * u.kalip);
+                        Quaternion egik = Quaternion.Euler(0, u.r.eulerAngles.y, 0) * Quaternion.Euler(Random.Range(-12f, 12f), 0, Random.Range(-12f, 12f));
+                        yigin.Birak(u.k, u.c, Matrix4x4.TRS(new Vector3(u.p.x, u.hedefY, u.p.z), egik, Vector3.one) * u.kalip);
                         ucanlar.RemoveAt(i); continue;
                     }
                 }

@@ -47,14 +47,14 @@ namespace Ogutucu
             go.transform.localScale = Vector3.one;
             // Hizalama: modelin ön ve üst referans noktalarından dönüşü bulunur,
             // ön yüz verilen yaw yönüne çevrilir.
-            var ref0 = Bul(go.transform, "OY_Ref_On");
-            var ref1 = Bul(go.transform, "OY_Ref_Ust");
-            if (ref0 && ref1)
+            var refOn = Bul(go.transform, "OY_Ref_On");
+            var refUst = Bul(go.transform, "OY_Ref_Ust");
+            if (refOn && refUst)
             {
                 // The model sits at the origin with identity rotation, so the reference points'
                 // positions are directions from its pivot. The inverse cancels the model's own
                 // orientation: its front then faces -Z, turned by yaw.
-                var hedef = Quaternion.LookRotation(-ref0.position.normalized, ref1.position.normalized);
+                var hedef = Quaternion.LookRotation(-refOn.position.normalized, refUst.position.normalized);
                 go.transform.rotation = Quaternion.Euler(0f, yaw, 0f) * Quaternion.Inverse(hedef);
             }
             go.transform.position = eski.transform.position;
@@ -85,8 +85,8 @@ namespace Ogutucu
                     }
                 r.sharedMaterials = m;
                 // Only the body, rollers and flywheel cast shadows.
-                bool angar = r.name == "OY_Govde" || r.name == "OY_Merdane_A" || r.name == "OY_Merdane_B" || r.name == "OY_Volan";
-                r.shadowCastingMode = angar ? UnityEngine.Rendering.ShadowCastingMode.On : UnityEngine.Rendering.ShadowCastingMode.Off;
+                bool golgeVerir = r.name == "OY_Govde" || r.name == "OY_Merdane_A" || r.name == "OY_Merdane_B" || r.name == "OY_Volan";
+                r.shadowCastingMode = golgeVerir ? UnityEngine.Rendering.ShadowCastingMode.On : UnityEngine.Rendering.ShadowCastingMode.Off;
                 // Cam yüzeyi gölge almaz.
                 r.receiveShadows = r.name != "OY_Cam";
             }
@@ -333,9 +333,9 @@ namespace Ogutucu
             }
             else
             {
-                float up = 7f + parla * 6f, soluk = 0.12f + parla * 12f;
-                Emis(ampulA, AMPUL * (sol ? up : soluk));
-                Emis(ampulB, AMPUL * (sol ? soluk : up));
+                float parlak = 7f + parla * 6f, soluk = 0.12f + parla * 12f;
+                Emis(ampulA, AMPUL * (sol ? parlak : soluk));
+                Emis(ampulB, AMPUL * (sol ? soluk : parlak));
             }
             // LED şeridi: işliyorken yeşil-sarı-kırmızı hazne doluluğu kadar yanar, boşta bir ışık kayar.
             int n = led.Length;
@@ -353,17 +353,17 @@ namespace Ogutucu
                 var renk = konum < 0.55f
                     ? Color.Lerp(new Color(0.35f, 1f, 0.12f), new Color(1f, 0.85f, 0.1f), konum / 0.55f)
                     : Color.Lerp(new Color(1f, 0.85f, 0.1f), new Color(1f, 0.15f, 0.08f), (konum - 0.55f) / 0.45f);
-                float dolar;
-                if (kilit) { renk = KIRMIZI; dolar = ((int)(t * 4f) & 1) == 0 ? 3f : 0.15f; }
-                else if (isliyor) dolar = i < dolu ? 2f : 0.06f;
-                else dolar = (i == kayan) ? 1.6f : (Mathf.Abs(i - kayan) == 1 ? 0.35f : 0.06f);
+                float parlaklik;
+                if (kilit) { renk = KIRMIZI; parlaklik = ((int)(t * 4f) & 1) == 0 ? 3f : 0.15f; }
+                else if (isliyor) parlaklik = i < dolu ? 2f : 0.06f;
+                else parlaklik = (i == kayan) ? 1.6f : (Mathf.Abs(i - kayan) == 1 ? 0.35f : 0.06f);
                 if (led[i])
                 {
                     led[i].GetPropertyBlock(mpb);
-                    mpb.SetColor(EMIS, renk * dolar);
+                    mpb.SetColor(EMIS, renk * parlaklik);
                     // The base color moves from dark toward the LED color and is fully tinted once
                     // brightness reaches 2.
-                    mpb.SetColor(TABAN, Color.Lerp(new Color(0.05f, 0.07f, 0.06f), renk, Mathf.Clamp01(dolar * 0.5f)));
+                    mpb.SetColor(TABAN, Color.Lerp(new Color(0.05f, 0.07f, 0.06f), renk, Mathf.Clamp01(parlaklik * 0.5f)));
                     led[i].SetPropertyBlock(mpb);
                 }
             }
@@ -387,13 +387,13 @@ namespace Ogutucu
             // rakam değişince (ya da kilitte) yenilenir.
             if (ekranYazi)
             {
-                long ho = OyunDurumu.Ogutulen;
+                long ogutulen = OyunDurumu.Ogutulen;
                 // When the real count drops, the display snaps down so it never shows more than
                 // the real value.
-                if (ho < ekranDeger) ekranDeger = ho;
+                if (ogutulen < ekranDeger) ekranDeger = ogutulen;
                 // The blend does not depend on frame rate: 1 − e^(−6dt) is about 0.095 at 60 fps.
-                ekranDeger = Mathf.Lerp(ekranDeger, ho, 1f - Mathf.Exp(-dt * 6f));
-                if (ho - ekranDeger < 1f) ekranDeger = ho;
+                ekranDeger = Mathf.Lerp(ekranDeger, ogutulen, 1f - Mathf.Exp(-dt * 6f));
+                if (ogutulen - ekranDeger < 1f) ekranDeger = ogutulen;
                 long g = (long)Math.Round(ekranDeger);
                 // While locked, the text is rewritten every frame.
                 if (g != sonOgutulen || kilit)
@@ -409,8 +409,8 @@ namespace Ogutucu
                 // 18 to 55 chips per second as the hopper fills, and the fractional part carries
                 // over to later frames.
                 kirSayac += dt * Mathf.Lerp(18f, 55f, doluPay);
-                int ad = (int)kirSayac; kirSayac -= ad;
-                if (ad > 0) Fiskir(ad, 1f);
+                int adet = (int)kirSayac; kirSayac -= adet;
+                if (adet > 0) Fiskir(adet, 1f);
             }
             KirpintiAdim(dt);
         }

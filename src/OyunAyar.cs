@@ -395,7 +395,7 @@ namespace Ogutucu
 
             // Ondalık tanımlarda ya da katsayı varken nokta da virgül de ondalık olabilir;
             // öteki durumlarda nokta binlik, virgül ondalık ayracıdır.
-            int ondalik = s.Split('.').Length - 1;
+            int nokta = s.Split('.').Length - 1;
             int virgul = s.Split(',').Length - 1;
             // For money, "1.500.000" reads as 1500000, "2,5m" as 2.5 million and "1.5m" as 1.5
             // million. For whole-number types the dot is always grouping, so "1.5" reads as 15 and
@@ -403,9 +403,9 @@ namespace Ogutucu
             bool parayaGoreOndalik = t.tur == AyarTur.Ondalik || carpan > 1;
             if (parayaGoreOndalik)
             {
-                if (virgul == 1 && ondalik == 0) s = s.Replace(',', '.'); // TR ondalık
-                else if (virgul == 1 && ondalik > 0) s = s.Replace(".", "").Replace(',', '.'); // TR bin+ondalık
-                else if (ondalik > 1) s = s.Replace(".", "");             // grup ayracı
+                if (virgul == 1 && nokta == 0) s = s.Replace(',', '.'); // TR ondalık
+                else if (virgul == 1 && nokta > 0) s = s.Replace(".", "").Replace(',', '.'); // TR bin+ondalık
+                else if (nokta > 1) s = s.Replace(".", "");             // grup ayracı
             }
             else
                 s = s.Replace(".", "").Replace(",", ".");

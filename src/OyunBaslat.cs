@@ -55,7 +55,7 @@ namespace Ogutucu
                     if (yigin && yigin.zemin
                         && yigin.zemin.Raycast(
                             new Ray(new Vector3(x, 60f, z), Vector3.down),
-                            out RaycastHit yr, 120f)) continue;
+                            out _, 120f)) continue;
                     RaycastHit hit;
                     if (!Physics.Raycast(
                             new Vector3(x, yiginSinir.max.y - 0.5f, z),
@@ -76,8 +76,8 @@ namespace Ogutucu
                     // Aims for 1.8 m from the grinder's ground footprint, with a small pull toward
                     // the grid. For example, a point 3 m from the footprint and 10 m from the grid
                     // scores 1.2 + 0.5 = 1.7.
-                    float hedef = Mathf.Abs(Mathf.Sqrt(govde.SqrDistance(new Vector3(x, 0f, z))) - 1.8f);
-                    float skor = hedef + 0.05f * Vector2.Distance(
+                    float sapma = Mathf.Abs(Mathf.Sqrt(govde.SqrDistance(new Vector3(x, 0f, z))) - 1.8f);
+                    float skor = sapma + 0.05f * Vector2.Distance(
                         new Vector2(x, z), new Vector2(izgaraYeri.x, izgaraYeri.z));
                     if (OgutucuMakine.Ornek)
                     {
@@ -105,12 +105,12 @@ namespace Ogutucu
                 Debug.LogWarning("KK: uygun başlangıç bulunamadı");
                 best = new Vector3(salonSinir.center.x, 0.1f, salonSinir.center.z);
             }
-            Vector3 bakim = yiginSinir.center - best;
-            bakim.y = 0f;
+            Vector3 bakis = yiginSinir.center - best;
+            bakis.y = 0f;
             // Faces the heap. Below 0.1 m of horizontal offset, LookRotation would get an almost
             // zero vector, so yaw 0 is used.
-            yon = bakim.sqrMagnitude > 0.01f
-                ? Quaternion.LookRotation(bakim).eulerAngles.y : 0f;
+            yon = bakis.sqrMagnitude > 0.01f
+                ? Quaternion.LookRotation(bakis).eulerAngles.y : 0f;
             return best;
         }
 
@@ -173,9 +173,9 @@ namespace Ogutucu
             Transform izgara = OgutucuMakine.Ornek
                 ? OgutucuMakine.Ornek.HazneUst : null;
             Vector3 baslangic = BaslangicBul(salon, yigin, izgara,
-                                             out float xBakisY);
+                                             out float bakisY);
             kok.transform.SetPositionAndRotation(baslangic,
-                Quaternion.Euler(0f, xBakisY, 0f));
+                Quaternion.Euler(0f, bakisY, 0f));
 
             oyuncu.transform.SetParent(kok.transform, false);
             oyuncu.transform.localPosition = Vector3.zero;

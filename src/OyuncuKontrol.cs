@@ -144,11 +144,11 @@ namespace Ogutucu
             anim.applyRootMotion = false;
             anim.cullingMode = AnimatorCullingMode.AlwaysAnimate;    // kamera-dönükken ön yüz animasyonu donmasın
 
-            Transform ab = Bul(govde, "Alet_Soket");
+            Transform aletSoket = Bul(govde, "Alet_Soket");
             // First-person body. Every renderer outside the tool socket is hidden, and with no
             // socket all of them are.
             foreach (Renderer r in govde.GetComponentsInChildren<Renderer>(true))
-                if (!ab || !r.transform.IsChildOf(ab)) r.enabled = false;
+                if (!aletSoket || !r.transform.IsChildOf(aletSoket)) r.enabled = false;
 
             bas = Bul(govde, "Head"); boyun = Bul(govde, "Neck");
             omuzSag = Bul(govde, "RightShoulder");

@@ -33,7 +33,7 @@ namespace Ogutucu
         private readonly List<AudioSource> havuz = new List<AudioSource>();
         private readonly int[] oncelik = new int[HAVUZ];
         private readonly float[] bitis = new float[HAVUZ];
-        private const int EN_COK_ON = 3;
+        private const int EN_COK_CALAN = 3;
         private const int HAVUZ = 10;
 
         void Awake()
@@ -44,9 +44,9 @@ namespace Ogutucu
                 var ad = clip.name;
                 // "Ad_17" groups under "Ad". A non-numeric suffix or a leading underscore keeps
                 // the full name.
-                var son = ad.LastIndexOf('_');               // "Ses_17" → "Ses"; "Ses" → "Ses"
-                if (son > 0 && int.TryParse(ad.Substring(son + 1), out _))
-                    ad = ad.Substring(0, son);
+                var altCizgi = ad.LastIndexOf('_');               // "Ses_17" → "Ses"; "Ses" → "Ses"
+                if (altCizgi > 0 && int.TryParse(ad.Substring(altCizgi + 1), out _))
+                    ad = ad.Substring(0, altCizgi);
                 klipler.TryGetValue(ad, out var liste);
                 var yeni = new List<AudioClip>(liste ?? new AudioClip[0]);
                 yeni.Add(clip);
@@ -89,13 +89,13 @@ namespace Ogutucu
             // Unscaled time keeps throttling and end times working while timeScale is 0.
             float t = Time.unscaledTime;
             // tekrar engeli — "ses spamini engeller"
-            if (son.TryGetValue(ad, out var onc2) && t - onc2 < enAz) return;
+            if (son.TryGetValue(ad, out var sonCalma) && t - sonCalma < enAz) return;
 
             var klip = Klip(ad);
             if (!klip) return;
 
             // Bitmis kanallari birak.
-            int calan = 0, en = -1;
+            int calan = 0, atilacak = -1;
             for (int i = 0; i < HAVUZ; i++)
             {
                 // A channel counts as free once it has stopped or passed its computed end, even if
@@ -105,15 +105,15 @@ namespace Ogutucu
                 calan++;
                 // Picks the eviction candidate: lowest priority, and on a tie the one ending
                 // soonest.
-                if (en < 0 || oncelik[i] < oncelik[en] || (oncelik[i] == oncelik[en] && bitis[i] < bitis[en])) en = i;
+                if (atilacak < 0 || oncelik[i] < oncelik[atilacak] || (oncelik[i] == oncelik[atilacak] && bitis[i] < bitis[atilacak])) atilacak = i;
             }
             // Priority 0 is dropped as soon as two sounds play, so it never takes the third slot.
-            if (onc == 0 && calan >= EN_COK_ON - 1) return;          // 2'si caliyorken 3. gider
+            if (onc == 0 && calan >= EN_COK_CALAN - 1) return;          // 2'si caliyorken 3. gider
             int secilen = -1;
-            if (calan >= EN_COK_ON)
+            if (calan >= EN_COK_CALAN)
             {
-                if (en < 0 || oncelik[en] > onc) return;             // tumu daha onemli
-                havuz[en].Stop(); secilen = en;
+                if (atilacak < 0 || oncelik[atilacak] > onc) return;             // tumu daha onemli
+                havuz[atilacak].Stop(); secilen = atilacak;
             }
             else for (int i = 0; i < HAVUZ; i++) if (!havuz[i].isPlaying) { secilen = i; break; }
             // Sources past bitis but still reporting isPlaying are skipped by the search above, so

@@ -38,7 +38,7 @@ namespace ObneRex
 
         public static KKBaglanti Ornek { get; private set; }
 
-        /// <summary>Düzeltilmiş canlı bağlantı. Örnek değilken de kendiniz kurabilirsiniz.</summary>
+        /// <summary>Canlı bağlantı. Örnek değilken de kendiniz kurabilirsiniz.</summary>
         public KKIstemci Istemci { get; private set; }
         /// <summary>Yayıncının oyun kodu (gösterge için) ya da demo kodu.</summary>
         public string Kod { get; private set; }

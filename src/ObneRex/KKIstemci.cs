@@ -79,10 +79,10 @@ namespace ObneRex
 
         private static async Task<string> Getir(string adres, int zamanAsimiMs)
         {
-            var i = (HttpWebRequest)System.Net.HttpWebRequest.Create(adres);
-            i.Timeout = zamanAsimiMs;
-            i.UserAgent = "ObneRexOyun";
-            using (var cevap = (HttpWebResponse)await i.GetResponseAsync())
+            var istek = (HttpWebRequest)System.Net.HttpWebRequest.Create(adres);
+            istek.Timeout = zamanAsimiMs;
+            istek.UserAgent = "ObneRexOyun";
+            using (var cevap = (HttpWebResponse)await istek.GetResponseAsync())
             using (var akis = new System.IO.StreamReader(cevap.GetResponseStream(), Encoding.UTF8))
                 return await akis.ReadToEndAsync();
         }
@@ -114,12 +114,12 @@ namespace ObneRex
         {
             try
             {
-                var i = (HttpWebRequest)System.Net.HttpWebRequest.Create(Sunucu + "/deneme?oyun=" + Q(Oyun));
+                var istek = (HttpWebRequest)System.Net.HttpWebRequest.Create(Sunucu + "/deneme?oyun=" + Q(Oyun));
                 // The demo code is read from the redirect's Location header, so the redirect must
                 // not be followed.
-                i.AllowAutoRedirect = false;
-                i.Timeout = 12000; i.UserAgent = "ObneRexOyun";
-                using (var cevap = (HttpWebResponse)await i.GetResponseAsync())
+                istek.AllowAutoRedirect = false;
+                istek.Timeout = 12000; istek.UserAgent = "ObneRexOyun";
+                using (var cevap = (HttpWebResponse)await istek.GetResponseAsync())
                 {
                     string yon = cevap.Headers["Location"] ?? "";
                     int p = yon.IndexOf("kod=", StringComparison.Ordinal);
