@@ -180,9 +180,7 @@ namespace Ogutucu.Tests
         [Fact]
         public void Avatar_onbellegi_300u_asinca_biraktigi_resimleri_yok_eder()
         {
-            if (Environment.GetEnvironmentVariable("OGUTUCU_VERI") == null)
-                Environment.SetEnvironmentVariable("OGUTUCU_VERI", Oyun.YeniVeri());
-            UnityEngine.Motor.Baslat();
+            Oyun.MotorBaslat();
             using var c = new CanliYayinTestleri.Canli(oyunla: false);
             var go = new UnityEngine.GameObject("KK_Baglanti");
             go.SetActive(false);

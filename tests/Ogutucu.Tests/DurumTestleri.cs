@@ -12,9 +12,7 @@ namespace Ogutucu.Tests
     {
         public DurumTestleri()
         {
-            if (Environment.GetEnvironmentVariable("OGUTUCU_VERI") == null)
-                Environment.SetEnvironmentVariable("OGUTUCU_VERI", Oyun.YeniVeri());
-            Motor.Baslat();
+            Oyun.MotorBaslat();
             OyunDurumu.Sifirla();
         }
 

@@ -125,9 +125,7 @@ namespace Ogutucu.Tests
         [Fact]
         public void Kapatilan_ses_grubunun_klipleri_calmaz()
         {
-            if (Environment.GetEnvironmentVariable("OGUTUCU_VERI") == null)
-                Environment.SetEnvironmentVariable("OGUTUCU_VERI", Oyun.YeniVeri());
-            Motor.Baslat();
+            Oyun.MotorBaslat();
             Ses.Kur();
             SesAyar.Yukle();
             var kaynaklar = Ses.Ornek.GetComponentsInChildren<AudioSource>();

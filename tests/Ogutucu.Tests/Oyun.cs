@@ -62,6 +62,14 @@ namespace Ogutucu.Tests
             return d;
         }
 
+        /// <summary>For tests in process: PlayerPrefs in a fresh folder (once per run), then the engine stand-in.</summary>
+        public static void MotorBaslat()
+        {
+            if (Environment.GetEnvironmentVariable("OGUTUCU_VERI") == null)
+                Environment.SetEnvironmentVariable("OGUTUCU_VERI", YeniVeri());
+            UnityEngine.Motor.Baslat();
+        }
+
         /// <summary>Sends commands, one a line.</summary>
         public Oyun Yaz(string komutlar)
         {

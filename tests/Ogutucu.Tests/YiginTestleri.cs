@@ -95,9 +95,7 @@ namespace Ogutucu.Tests
 
         public YiginTestleri()
         {
-            if (Environment.GetEnvironmentVariable("OGUTUCU_VERI") == null)
-                Environment.SetEnvironmentVariable("OGUTUCU_VERI", Oyun.YeniVeri());
-            Motor.Baslat();
+            Oyun.MotorBaslat();
             OyunDurumu.Sifirla();
             kok = new GameObject("Yigin_Test");
             y = kok.AddComponent<YiginCizici>();
